@@ -1,0 +1,32 @@
+using System;
+using System.Configuration;
+using System.Xml;
+using System.Xml.XPath;
+using System.Xml.Serialization;
+namespace Selvavex.Framework.Configurations
+{
+    public class XmlSerializerSectionHandler : IConfigurationSectionHandler
+    {
+        public object Create(object parent, object configContext, XmlNode section)
+        {
+            if (section == null)
+            {
+
+                throw new ArgumentNullException("section");
+            }
+
+            string typeName;
+            XPathNavigator nav;
+            XmlSerializer xs;
+			object o;
+			Type t;
+
+			nav = section.CreateNavigator();
+			typeName = (string)nav.Evaluate("string(@type)");
+			t = Type.GetType(typeName); 
+            xs = new XmlSerializer(t);
+			o = xs.Deserialize(new XmlNodeReader(section));
+		    return o;
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Configuration.Provider;
+using System.Web.Profile;
+using System.Web;
+using System.Web.Security;
+using Selvavex.Framework.Securitys;
+
+namespace Selvavex.Framework.Memberships
+{
+    #region MembershipApplicationScope
+    /// <summary>
+    /// 通过application名来划分用户集合
+    /// 每个存储过程必须传入@ApplicationName参数来指定用户属于假想多用户的世界中的哪一个
+    /// </summary>
+    public sealed class MembershipApplicationScope : IDisposable
+    {
+        string currentApplicationName;
+
+        /// <summary>
+        /// Private ctor，defeat instance creation
+        /// </summary>
+        private MembershipApplicationScope() { }
+
+        /// <summary>
+        /// Set the application name to use for membership opearations
+        /// </summary>
+        /// <param name="applicationName"></param>
+        /// <returns></returns>
+        public static MembershipApplicationScope SetApplicationName(string applicationName)
+        {
+            MembershipApplicationScope scope = new MembershipApplicationScope();
+            scope.currentApplicationName = Membership.ApplicationName;
+
+            string name = applicationName;
+            Roles.ApplicationName = name;
+            Membership.ApplicationName = name;
+
+            return scope;
+        }
+
+        /// <summary>
+        /// Implements IDisposable.Dispose to restore the default application name 
+        /// when this object goes out of scope.
+        /// </summary>
+        public void Dispose()
+        {
+            string name = currentApplicationName;
+            Roles.ApplicationName = name;
+            Membership.ApplicationName = name;
+        }
+
+    }
+    #endregion
+}

@@ -1,0 +1,12 @@
+/*
+ * Style merge placement; None is the default value 0.
+ */
+namespace Selvavex.Framework.SkinManager
+{
+	public enum StyleMergeMode
+	{
+		None,
+		MergedAfter,
+		MergedFirst
+	}
+}

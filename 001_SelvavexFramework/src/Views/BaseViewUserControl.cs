@@ -1,0 +1,9 @@
+using System.Web;
+using System.Web.Mvc;
+
+namespace Selvavex.Framework.Views
+{
+    class BaseViewUserControl
+    {
+    }
+}
