@@ -12,7 +12,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.Security;
-using Selvavex.Framework.Core.Helper;
 using Selvavex.Framework.Models;
 using Selvavex.Framework.Models.Helper;
 using Selvavex.Framework.SqlServer.Data;
@@ -457,7 +456,7 @@ namespace Selvavex.Framework.SqlServer
         {
            // The stored flag is true only for the Writing view type. Every other PageViewType is
            // recorded as false.
-           return SelvavexSqlHelper.InsertViewCount(view.BlogId,view.PostId,view.ViewType==Tasks.Helper.PageViewType.Writing).ToString();
+           return SelvavexSqlHelper.InsertViewCount(view.BlogId,view.PostId,view.ViewType==Tasks.Helper.PageViewType.WebView).ToString();
         }
         #endregion
 
@@ -685,6 +684,52 @@ namespace Selvavex.Framework.SqlServer
             }
         }
 
+        #region unsupported
+
+        // No stored procedure serves these operations; each call throws.
+
+        public override string DeleteBlogger(Blogger blogger)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string ClearContent(Blogger blogger)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string CreateGallery(Blogger blogger)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override IList<Post> GetImagesByGallery(string blogId, string gallery, int PageIndex, bool activeOnly)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override INextPrevious GetNextPrevious(string postId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override IList<Post> GetRelatedPosts(Post post)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string UpdateComment(Comment comment)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Upgrade()
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
         #region install
 
         /// <summary>
@@ -715,7 +760,7 @@ namespace Selvavex.Framework.SqlServer
             {
                 // SQL Server error 2812 means the stored procedure could not be found. That is
                 // taken to mean the schema has not been installed, so the method falls through to
-                // return null and GetSystemStatus reports NeedsInstallation. Any other SQL error
+                // return null and GetSystemStatus reports NeedsInstalltion. Any other SQL error
                 // is rethrown so that a lost connection is not mistaken for an empty database.
                 if (ex.Number != 2812)
                 { //if error is not due to missing stored proc, rethrow
@@ -740,14 +785,14 @@ namespace Selvavex.Framework.SqlServer
             Version systemVersion = GetCurrentInstalledVersion();
             if (systemVersion == null)
             {
-                return SystemStatus.NeedsInstallation;
+                return SystemStatus.NeedsInstalltion;
             }
             if (systemVersion < frameworkVersion)
             {
-                return SystemStatus.Upgradable;
+                return SystemStatus.NeedsUpgrade;
             }
 
-            return SystemStatus.NormalOperation;
+            return SystemStatus.Complete;
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Web.Security;
 using Selvavex.Framework.Tasks;
 using Linq = System.Linq.Expressions;
-using Selvavex.Framework.BlogServices.MetaWebLog;
 using Selvavex.Framework.Controllers;
 using Selvavex.Framework.Models.Helper;
 using Selvavex.Framework.Tasks.Helper;

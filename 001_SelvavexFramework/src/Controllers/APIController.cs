@@ -16,7 +16,7 @@ namespace Selvavex.Framework.Controllers
             model.Add("Name", "Selvavex.MVC.API");
             model.Add("Author", "Sample Author");
             model.Add("Version", VersionInfo.VersionText);
-            return Json(model);
+            return Json(model, JsonRequestBehavior.AllowGet);
            
         }
         //保存留言
@@ -132,7 +132,7 @@ namespace Selvavex.Framework.Controllers
             foreach (var l in lasted) {
                 results.Add(string.Format("<a href=\"{0}\">{1}</a>- by [{2}]",HttpUtility.HtmlAttributeEncode(l.RelativeLink),HttpUtility.HtmlEncode(l.Title),HttpUtility.HtmlEncode(l.Author)));
             }
-            return Json(results.ToArray());
+            return Json(results.ToArray(), JsonRequestBehavior.AllowGet);
         }
         /// <summary>
         /// Logout
@@ -142,14 +142,14 @@ namespace Selvavex.Framework.Controllers
             StatusCode status = new StatusCode();
             //以当前用户退出系统
             new FormsAuthenticationWrapper().SignOut();
-            return Json(status);
+            return Json(status, JsonRequestBehavior.AllowGet);
         }
         /// <summary>
         /// Receive all bloggers' info
         /// </summary>
         public JsonResult Bloggers()
         {
-            return Json(Models.HostInfo.Current.GetBloggerList());
+            return Json(Models.HostInfo.Current.GetBloggerList(), JsonRequestBehavior.AllowGet);
         }
         /// <summary>
         /// Analysis the search engine url
@@ -168,7 +168,7 @@ namespace Selvavex.Framework.Controllers
                 rlt.KeyWords = result.Split(new char[] { ' ' });
                 rlt.Url = GetJsonUrl(rlt.KeyWords);
             }
-            return Json(rlt);
+            return Json(rlt, JsonRequestBehavior.AllowGet);
         }
         /// <summary>
         /// 获取Bing搜索的Url

@@ -133,27 +133,27 @@ namespace Selvavex.Framework.Controllers
             foreach (var s in blogger.Skin.Styles)
             {
                 var filename = Server.MapPath(Url.Content(string.Format("~/content/Blogger.Skins/{0}/{1}", blogger.Skin.TemplateFolder, s.Href)));
-                if (File.Exists(filename) && !string.IsNullOrEmpty(s.Media))
+                if (System.IO.File.Exists(filename) && !string.IsNullOrEmpty(s.Media))
                 {
                     builder.Append(string.Format("@media {0}\r\n", s.Media));
-                    builder.Append(File.ReadAllText(filename));
+                    builder.Append(System.IO.File.ReadAllText(filename));
                     builder.Append("\r\n");
                 }
             }
             if (!blogger.Skin.ExcludeDefaultStyle)
             {
                 var DefaultFilename = Server.MapPath(Url.Content(string.Format("~/content/Blogger.Skins/{0}/style.css", blogger.Skin.TemplateFolder)));
-                if (File.Exists(DefaultFilename))
+                if (System.IO.File.Exists(DefaultFilename))
                 {
-                    builder.Append(File.ReadAllText(DefaultFilename));
+                    builder.Append(System.IO.File.ReadAllText(DefaultFilename));
                 }
             }
             if (blogger.Skin.HasSkinStylesheet)
             {
                 var DefaultFilename = Server.MapPath(Url.Content(string.Format("~/content/Blogger.Skins/{0}/{1}", blogger.Skin.TemplateFolder, blogger.Skin.StyleSheet)));
-                if (File.Exists(DefaultFilename))
+                if (System.IO.File.Exists(DefaultFilename))
                 {
-                    builder.Append(File.ReadAllText(DefaultFilename));
+                    builder.Append(System.IO.File.ReadAllText(DefaultFilename));
                 }
             }
            

@@ -8,7 +8,6 @@ using Selvavex.Framework.Models;
 using Selvavex.Framework.CacheManger;
 using Selvavex.Framework.Tasks;
 using Selvavex.Framework.Tasks.Helper;
-using Selvavex.Framework.Storages;
 using Selvavex.Framework.CodeSnipper;
 using Selvavex.Framework.Extensions;
 using Selvavex.Framework.Views;

@@ -1,10 +1,7 @@
 using System.Web.Mvc;
 using System.Web.Security;
-using Selvavex.Framework.Filters;
-using Selvavex.Framework.Helpers;
 using Selvavex.Framework.Memberships;
 using Selvavex.Framework.Models;
-using Selvavex.Framework.Storages;
 using Selvavex.Framework.Configurations;
 using Selvavex.Framework.Models.Helper;
 

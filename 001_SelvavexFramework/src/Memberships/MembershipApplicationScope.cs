@@ -3,7 +3,6 @@ using System.Configuration.Provider;
 using System.Web.Profile;
 using System.Web;
 using System.Web.Security;
-using Selvavex.Framework.Securitys;
 
 namespace Selvavex.Framework.Memberships
 {

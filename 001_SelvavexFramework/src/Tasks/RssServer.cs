@@ -8,7 +8,6 @@ using Selvavex.Framework.Models;
 using Selvavex.Framework.Models.Helper;
 using Selvavex.Framework.Views;
 using System.Net.Mail;
-using Selvavex.Framework.Strategies.UserControls;
 using Selvavex.Framework.SkinManager;
 using System.Web.Mvc;
 using System.IO;

@@ -6,6 +6,7 @@ using System.Net.Mail;
 using Selvavex.Framework.Configurations;
 using Selvavex.Framework.Models;
 using Selvavex.Framework.Extensions;
+using Selvavex.Framework.Memberships;
 
 namespace Selvavex.Framework.Tasks
 {
@@ -56,7 +57,7 @@ namespace Selvavex.Framework.Tasks
                 Post post = blogger.GetPostById(comment.PostId);
 
                 //当需要发送邮件时
-                if (blogger.CommentNotificationEnabled && !comment.IsBlogAuthor && comment.Type == Helper.CommentType.Comment)
+                if (blogger.CommentNotificationEnabled && !comment.IsBlogAuthor && comment.Type == Models.Helper.CommentType.Comment)
                 {
 
                     #region 发送给注册博主

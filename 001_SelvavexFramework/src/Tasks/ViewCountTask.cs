@@ -1,6 +1,5 @@
 using Selvavex.Framework.Tasks.Helper;
 using System.Resources;
-using Selvavex.Framework.SystemConfigs;
 using Selvavex.Framework.Configurations;
 using Selvavex.Framework.CacheManger;
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Selvavex.Framework.SelvavexApplication" Language="C#" %>
