@@ -81,18 +81,14 @@ namespace CookComputing.XmlRpc
                     array.SetValue(Parse(items[i], type.GetElementType(), where + "[" + i + "]"), i);
                 return array;
             }
-            if (!type.IsPrimitive && type != typeof(decimal))
-            {
-                if (kind != "struct") throw Mismatch(where, type, kind, text);
-                return ParseStruct(typed, type, where);
-            }
-            throw Fault(where + ": parameters of type " + type.Name + " are not supported");
+            if (kind != "struct" || type.IsPrimitive) throw Mismatch(where, type, kind, text);
+            return ParseStruct(typed, type, where);
         }
 
         private static object ParseStruct(XElement xmlStruct, Type type, string where)
         {
             var members = xmlStruct.Elements("member")
-                .GroupBy(m => (string)m.Element("name") ?? "")
+                .GroupBy(m => ((string)m.Element("name") ?? "").Trim())
                 .ToDictionary(g => g.Key, g => g.Last().Element("value"));
             object result = Activator.CreateInstance(type);   // a struct is filled in its box
             foreach (MemberInfo member in MappedMembers(type, true))
@@ -193,7 +189,7 @@ namespace CookComputing.XmlRpc
                     else Write(writer, property.GetValue(value, null), property.PropertyType);
                     writer.WriteEndElement();
                 }
-                writer.WriteEndElement();
+                writer.WriteFullEndElement();
             }
             writer.WriteEndElement();
         }

@@ -53,6 +53,70 @@ public sealed class SiteFixture : IDisposable
 
     public Browser NewBrowser() => new Browser(BaseUrl);
 
+    public const string AdminName = "admin", Password = "secret1";
+    private Browser admin;
+
+    /// <summary>
+    /// The host administrator, signed in; the first call installs the site through its install
+    /// page.
+    /// </summary>
+    public Browser Admin
+    {
+        get
+        {
+            lock (this)
+            {
+                if (admin == null)
+                {
+                    admin = NewBrowser();
+                    var response = admin.Post("/SystemMaintain.Install", ("__RequestVerificationToken", admin.Token("/SystemMaintain.Install")),
+                        ("username", AdminName), ("email", "admin@site.test"), ("password", Password), ("confirmPassword", Password));
+                    Assert.Equal("/HostAdmin.CreateBlogger", Browser.Location(response));
+                }
+                return admin;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Registers a user (e-mail name@site.test) and returns a browser signed in as that user.
+    /// </summary>
+    public Browser NewUser(string name)
+    {
+        _ = Admin;
+        var browser = NewBrowser();
+        var response = browser.Post("/Members.Register", ("__RequestVerificationToken", browser.Token("/Members.Register")),
+            ("username", name), ("email", name + "@site.test"), ("password", Password), ("confirmPassword", Password));
+        Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+        return browser;
+    }
+
+    /// <summary>
+    /// Creates a blog owned by owner through the host administration and returns its id.
+    /// </summary>
+    public string NewBlog(string subFolder, string owner)
+    {
+        var response = Admin.Post("/HostAdmin.CreateBlogger", ("__RequestVerificationToken", Admin.Token("/HostAdmin.CreateBlogger")),
+            ("SubFolder", subFolder), ("Ownername", owner));
+        Assert.Equal($"/{subFolder}/admin/Settings", Browser.Location(response));
+        var row = System.Text.RegularExpressions.Regex.Match(Admin.GetText("/HostAdmin.Bloggers"), $@"<td>(\d+)</td>\s*<td><a href=""/{subFolder}"">");
+        Assert.True(row.Success);
+        return row.Groups[1].Value;
+    }
+
+    /// <summary>
+    /// Calls an XML-RPC method of the blog's MetaWeblog endpoint and returns the response.
+    /// </summary>
+    public System.Xml.Linq.XElement Rpc(string blogId, string method, params object[] parameters) =>
+        XmlRpc.Call(NewBrowser(), $"/MetaWeblogApi?BlogId={blogId}", method, parameters);
+
+    /// <summary>
+    /// Publishes a post through metaWeblog.newPost as user and returns its id.
+    /// </summary>
+    public string NewPost(string blogId, string user, string title, string text, bool publish = true, params string[] tags) =>
+        Rpc(blogId, "metaWeblog.newPost", blogId, user, Password,
+            new Dictionary<string, object> { ["title"] = title, ["description"] = text, ["categories"] = tags }, publish).Value;
+
     private static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -74,3 +138,9 @@ public sealed class SiteFixture : IDisposable
 
 [CollectionDefinition("site")]
 public class SiteCollection : ICollectionFixture<SiteFixture> { }
+
+/// <summary>
+/// A site of its own, for the test that installs a fresh database.
+/// </summary>
+[CollectionDefinition("fresh site")]
+public class FreshSiteCollection : ICollectionFixture<SiteFixture> { }

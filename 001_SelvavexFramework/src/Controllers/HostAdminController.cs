@@ -52,7 +52,7 @@ namespace Selvavex.Framework.Controllers
                     Roles.AddUserToRole(Ownername,"Administrators");
                 }
 
-                return RedirectToAction("Settings", "BloggerAdmin", new { Subfolder = blogger.SubFolder });
+                return RedirectToRoute("BloggerAdmin", new { Subfolder = blogger.SubFolder, action = "Settings" });
             }
             
             return View();
