@@ -14,7 +14,7 @@ RUN_DIR=$(mkdir -p "${RUN_DIR:-$ROOT/run}" && cd "${RUN_DIR:-$ROOT/run}" && pwd)
 
 bin="$ROOT/web/bin/Selvavex.Framework.SqlServer.dll"
 if [ ! -f "$bin" ] || [ -n "$(find "$ROOT" -path "$ROOT/run" -prune -o -path "$ROOT/tests" -prune -o \( -name '*.cs' -o -name '*.csproj' -o -name '*.sql' \) -newer "$bin" -print -quit)" ]; then
-  dotnet build "$ROOT/Selvavex.slnx" -nologo -v q >&2
+  flock /tmp/selvavex-build.lock dotnet build "$ROOT/Selvavex.slnx" -nologo -v q >&2
 fi
 
 # The site folder: the web root's files, with Web.config pointing at this run's ports.

@@ -22,7 +22,15 @@ for (int i = 0; i < args.Length; i++)
 var store = new Store(data);
 store.Load();
 var listener = new TcpListener(IPAddress.Loopback, port);
-listener.Start();
+try
+{
+    listener.Start();
+}
+catch (SocketException e)
+{
+    Console.Error.WriteLine($"cannot listen on 127.0.0.1:{port}: {e.Message}");
+    return 1;
+}
 Console.WriteLine($"listening on 127.0.0.1:{port}");
 
 for (int connections = 0; ; connections++)
