@@ -11,12 +11,19 @@ public static class XmlRpc
 {
     public static XElement Call(Browser browser, string url, string method, params object[] parameters)
     {
-        var call = new XElement("methodCall", new XElement("methodName", method),
-            new XElement("params", parameters.Select(p => new XElement("param", Value(p)))));
-        var response = browser.PostBody(url, call.ToString(), "text/xml");
-        var body = XElement.Parse(Browser.Text(response));
+        var body = Response(browser, url, method, parameters);
         Assert.True(body.Element("fault") == null, "fault: " + body);
         return body.Descendants("value").First();
+    }
+
+    /// <summary>
+    /// The whole methodResponse, a fault included.
+    /// </summary>
+    public static XElement Response(Browser browser, string url, string method, params object[] parameters)
+    {
+        var call = new XElement("methodCall", new XElement("methodName", method),
+            new XElement("params", parameters.Select(p => new XElement("param", Value(p)))));
+        return XElement.Parse(Browser.Text(browser.PostBody(url, call.ToString(), "text/xml")));
     }
 
     public static XElement Value(object value) => new XElement("value", value switch
