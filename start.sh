@@ -11,6 +11,10 @@ SQL_PORT=${SQL_PORT:-14330}
 SMTP_PORT=${SMTP_PORT:-2525}
 FCGI_PORT=${FCGI_PORT:-$((PORT + 1000))}
 RUN_DIR=$(mkdir -p "${RUN_DIR:-$ROOT/run}" && cd "${RUN_DIR:-$ROOT/run}" && pwd)
+# Mono compiles the views under TMPDIR; each run gets its own, so that sites running side by side
+# do not share compiled views.
+export TMPDIR="$RUN_DIR/tmp"
+mkdir -p "$TMPDIR"
 
 bin="$ROOT/web/bin/Selvavex.Framework.SqlServer.dll"
 if [ ! -f "$bin" ] || [ -n "$(find "$ROOT" -path "$ROOT/run" -prune -o -path "$ROOT/tests" -prune -o \( -name '*.cs' -o -name '*.csproj' -o -name '*.sql' \) -newer "$bin" -print -quit)" ]; then

@@ -48,6 +48,12 @@ namespace Selvavex.Framework
             routes.IgnoreRoute("MetaWeblogapi");
             routes.IgnoreRoute("WllHandler");
 
+            routes.MapRoute(
+                "MainFeed",
+                "mainfeed{UrlExtensions}",
+                new { controller = "Home", action = "MainFeed" }
+            );
+
             // Matches a single segment that contains a dot, e.g. "Home.About" goes to
             // HomeController's About action.
             routes.MapRoute(
@@ -59,7 +65,7 @@ namespace Selvavex.Framework
 			routes.MapRoute(
 				"Selvavex.Errors",
 				".error",
-				new { controller="Home", action="Home"}
+				new { controller="Home", action="Index"}
 			);
 
 			// Trailing segments fall back to "-1", e.g. "api.Recent/5" gives action Recent, blogId
@@ -74,12 +80,6 @@ namespace Selvavex.Framework
                 "AggBugImageHandler",
                 "aggbug",
                 new { controller="Home", action="AggBug"}
-            );
-			
-			routes.MapRoute(
-                "MainFeed",
-                "mainfeed{UrlExtensions}",
-                new { controller = "Home", action = "MainFeed" }
             );
 
 			// Admin

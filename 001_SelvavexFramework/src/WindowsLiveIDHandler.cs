@@ -71,7 +71,7 @@ namespace Selvavex.Framework
                             }
                             else
                             {
-                                Url = "~/My.Register";
+                                Url = "~/Members.Register";
                             }
                         }
                     }

@@ -505,12 +505,13 @@ static class Procedures
         "TimeZone int, ItemCount int, News nvarchar, Flag int, BlogType int, TrackingCode nvarchar, CustomMetaTags nvarchar, " +
         "SourceRssUrl nvarchar, CustomCssText nvarchar, PostCount int, CommentCount int, PingTrackCount int, LastUpdated datetime";
 
-    /// <summary>Counts from the data: active posts and their latest update (NULL with none), approved comments and ping/trackbacks.</summary>
+    /// <summary>Counts from the data: active posts, the latest update of any post (NULL with none), approved comments and ping/trackbacks.</summary>
     static object?[] BlogValues(Db db, BlogRow b)
     {
-        var posts = db.Posts.Where(p => p.BlogId == b.BlogId && IsActive(p)).ToList();
+        var all = db.Posts.Where(p => p.BlogId == b.BlogId).ToList();
+        var posts = all.Where(IsActive).ToList();
         var feedback = db.Feedback.Where(f => f.BlogId == b.BlogId && IsApproved(f)).ToList();
-        DateTime? lastUpdated = posts.Count == 0 ? null : posts.Max(p => p.DateUpdated);
+        DateTime? lastUpdated = all.Count == 0 ? null : all.Max(p => p.DateUpdated);
         return [b.BlogId, b.Title, b.SubTitle, b.Subfolder, b.Host, b.Owner, b.SkinID, b.TimeZone, b.ItemCount, b.News, b.Flag, b.BlogType,
             b.TrackingCode, b.CustomMetaTags, b.SourceRssUrl, b.CustomCssText, posts.Count, feedback.Count(f => f.FeedbackType != 2),
             feedback.Count(f => f.FeedbackType == 2), lastUpdated];

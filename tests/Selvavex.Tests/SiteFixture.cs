@@ -105,6 +105,23 @@ public sealed class SiteFixture : IDisposable
     }
 
     /// <summary>
+    /// Stores the blog's settings through its admin Settings page as its owner: active, with the
+    /// given switches on ("Blogger.AnonymousCommentsEnabled"...) and the other fields as given.
+    /// </summary>
+    public HttpResponseMessage Settings(Browser owner, string subFolder, params (string, string)[] fields)
+    {
+        var form = new List<(string, string)>
+        {
+            ("__RequestVerificationToken", owner.Token("/Members.Register")),
+            ("Blogger.Title", subFolder + " title"), ("Blogger.PageSize", "10"), ("Blogger.TimeZoneId", "0"),
+            ("SkinName", "Default"), ("Blogger.IsActive", "true"),
+        };
+        form.RemoveAll(f => fields.Any(g => g.Item1 == f.Item1));
+        form.AddRange(fields);
+        return owner.Post($"/{subFolder}/admin/Settings", form.ToArray());
+    }
+
+    /// <summary>
     /// Calls an XML-RPC method of the blog's MetaWeblog endpoint and returns the response.
     /// </summary>
     public System.Xml.Linq.XElement Rpc(string blogId, string method, params object[] parameters) =>

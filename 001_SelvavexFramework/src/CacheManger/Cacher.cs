@@ -5,7 +5,7 @@
  * month archives and blog tags: these are first looked up in a ContentCache by a formatted key,
  * and a non-null provider result is stored there. A private indexer pairs each cached value with a
  * read counter and lengthens its cache duration as reads grow. Writes go straight to the provider;
- * only CreateTag also removes a cached entry.
+ * only CreateTag, DeleteTag and UpdatePost also remove a cached entry.
  */
 using System;
 using Selvavex.Framework.Models;
@@ -208,8 +208,8 @@ namespace Selvavex.Framework.CacheManger
 			return r;
 		}
 		/// <summary>
-		/// Cached per blog. CreateTag clears this key, so a newly created tag appears on the next
-		/// call.
+		/// Cached per blog. CreateTag and DeleteTag clear this key, so a created or deleted tag shows
+		/// on the next call.
 		/// </summary>
 		public override IList<Tag> GetTagsByBlogger(string blogId)
 		{
@@ -264,7 +264,9 @@ namespace Selvavex.Framework.CacheManger
 
 		public override bool UpdatePost(Post post)
 		{
-			return dbprovider.UpdatePost(post);
+			bool o = dbprovider.UpdatePost(post);
+			ClearCacher(string.Format(Models.Post.CacherKeyFormat, post.Id));
+			return o;
 		}
 
 		public override string ClearContent(Blogger blogger)
@@ -392,6 +394,13 @@ namespace Selvavex.Framework.CacheManger
 		public override bool DeleteTag(string TagId)
 		{
 			return dbprovider.DeleteTag(TagId);
+		}
+
+		public bool DeleteTag(string blogId, string TagId)
+		{
+			bool o = dbprovider.DeleteTag(TagId);
+			ClearCacher(string.Format(BloggerTagsKey, blogId));
+			return o;
 		}
 
 		public override string CreateColumn(string blogId, string ColumnName)

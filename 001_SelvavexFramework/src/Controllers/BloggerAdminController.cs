@@ -28,7 +28,7 @@ namespace Selvavex.Framework.Controllers
             var post = new Post();
             if (!string.IsNullOrEmpty(Request.QueryString["Id"]))
             {
-                post = blog.GetPostById(Request.QueryString["Id"]);
+                post = blog.GetPostById(Request.QueryString["Id"], false);
             }
             ViewData["CurrentTab"] = "PostsTab";
             ViewData["Post"] = post;

@@ -96,6 +96,8 @@ namespace Selvavex.Framework.Controllers
             ValidateRequest = false;
             Blogger blogger = HostInfo.Current.GetBloggerBySubFolder(Subfolder);
             ViewData["Selvavex.MVC.Css"] = GetCss(blogger);
+            if (id.Contains('_'))
+                id = id.Substring(id.LastIndexOf('_') + 1);
 
             Post post = blogger.GetPostById(id);
             ViewData["Post"] = post;
@@ -253,6 +255,7 @@ namespace Selvavex.Framework.Controllers
                 return RedirectToAction("PageNotFound", "Errors");
             ViewData["Posts"] = posts;
             ViewData["Title"] = string.Format("{0}年{1}月{2}日存档-{3}", year, month, day, blogger.Title);
+            ViewData["Selvavex.MVC.Css"] = GetCss(blogger);
             return View(blogger);
         }
 

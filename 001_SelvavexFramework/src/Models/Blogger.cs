@@ -92,7 +92,7 @@ namespace Selvavex.Framework.Models
         {
             get
             {
-                return String.Format(CultureInfo.InvariantCulture, "{0}/contact", RelativeLink);
+                return String.Format(CultureInfo.InvariantCulture, "{0}/contact{1}", RelativeLink, HostInfo.Current.UrlExtension);
             }
         }
 
@@ -409,7 +409,7 @@ namespace Selvavex.Framework.Models
 
         public bool DeleteTag(string id)
         {
-            return Cacher.Current.DeleteTag(id);
+            return Cacher.Current.DeleteTag(Id, id);
         }
 
         public bool UpdatePost(Post post, string[] tags)

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 using Selvavex.Framework.Models.Helper;
 namespace Selvavex.Framework.Models
 {
@@ -60,11 +61,13 @@ namespace Selvavex.Framework.Models
         /// Gets or sets the title.
         /// </summary>
         /// <value>The title.</value>
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Title { get; set; }
         /// <summary>
         /// Gets or sets the content.
         /// </summary>
         /// <value>The content.</value>
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Content { get; set; }
         /// <summary>
         /// 获得或者设置创建时间，用以表示电子日志的创建时间
@@ -93,6 +96,7 @@ namespace Selvavex.Framework.Models
         /// <summary>
         /// 获取一个值用以表示当前电子日志的发布者
         /// </summary>
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Author
         {
             get;

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
 using System.Web;
 using System.Globalization;
@@ -15,6 +16,7 @@ namespace Selvavex.Framework.Models
         /// <summary>
         /// 获得或者设置标题，用以表示电子日志的标题
         /// </summary>
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Title
         {
             get;
@@ -23,6 +25,7 @@ namespace Selvavex.Framework.Models
         /// <summary>
         /// 获得或者设置文章的内容
         /// </summary>
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Content
         {
             get;

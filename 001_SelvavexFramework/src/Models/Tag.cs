@@ -61,7 +61,7 @@ namespace Selvavex.Framework.Models
             get
             {
                 return string.Format(CultureInfo.InvariantCulture, "{0}?id={1}"
-                    , HostInfo.Current.GetBloggerById(this.BlogId).RelativeLink, this.Id, ".aspx");
+                    , HostInfo.Current.GetBloggerById(this.BlogId).AdminTagsLink, this.Id);
             }
         }
 

@@ -41,6 +41,9 @@ namespace Selvavex.Framework.Tasks
                 entry.Title = si.Title.Text;
                 // Summary is used as the body; an item with no title or summary throws.
                 entry.Content = si.Summary.Text;
+                entry.BlogId = blogger.Id;
+                entry.Author = blogger.Author;
+                entry.DateCreated = entry.DateModified = entry.DateSyndicated = source.LastUpdatedTime.UtcDateTime;
 
                 entries.Add(entry);
             }
@@ -55,11 +58,11 @@ namespace Selvavex.Framework.Tasks
         internal void CreatePost(Post post)
         {
             Cacher.Current.CreatePost(post);
-            // Queues a notice mail on the shared MailMessage task queue for the blogger's author.
+            // Queues a notice mail on the shared MailMessage task queue for the blog owner's address.
             BaseTask<MailMessage>.AddAction(new MailMessage
                {
                    From = new MailAddress("My@blog.example"),
-                   To = { blogger.Author },
+                   To = { System.Web.Security.Membership.GetUser(blogger.Author).Email },
                    IsBodyHtml = true,
                    Subject = "Blogger Updated",
                    Body = ""

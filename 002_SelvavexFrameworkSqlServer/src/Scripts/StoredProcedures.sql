@@ -351,7 +351,7 @@ WHERE NOT EXISTS (SELECT 1 FROM [{owner}].[selvavex_Blogs] WITH (UPDLOCK, HOLDLO
 GO
 
 /* Every blog with its counts: active posts, approved comments and ping/trackbacks, and the last
-   update of its active posts (NULL when it has none). */
+   update of any of its posts (NULL when it has none). */
 CREATE PROCEDURE [{owner}].[selvavex_getbloggers]
 AS
 SET NOCOUNT ON
@@ -360,9 +360,8 @@ SELECT b.[BlogId], b.[Title], b.[SubTitle], b.[Subfolder], b.[Host], b.[Owner], 
        b.[CustomCssText], ISNULL(p.[PostCount], 0) AS [PostCount], ISNULL(f.[CommentCount], 0) AS [CommentCount],
        ISNULL(f.[PingTrackCount], 0) AS [PingTrackCount], p.[LastUpdated]
 FROM [{owner}].[selvavex_Blogs] b
-LEFT JOIN (SELECT [BlogId], COUNT(*) AS [PostCount], MAX([DateUpdated]) AS [LastUpdated]
+LEFT JOIN (SELECT [BlogId], SUM([PostConfig] & 1) AS [PostCount], MAX([DateUpdated]) AS [LastUpdated]
            FROM [{owner}].[selvavex_Posts]
-           WHERE ([PostConfig] & 1) = 1
            GROUP BY [BlogId]) p ON p.[BlogId] = b.[BlogId]
 LEFT JOIN (SELECT [BlogId],
                   SUM(CASE WHEN [FeedbackType] = 2 THEN 0 ELSE 1 END) AS [CommentCount],
