@@ -170,6 +170,10 @@ namespace Selvavex.Framework
 
 		  // Runs after the routes are in place. TaskManager.Stop in Application_Stop is its
 		  // counterpart.
+		  // The tasks run on timer threads, where HttpContext.Current is null; the settings they read
+		  // through HostInfo and SkinManager are loaded here, inside the first request.
+		  var host = HostInfo.Current;
+		  var skins = SkinManager.SkinManager.Templates;
 		  TaskManager.Start();
     	}
     

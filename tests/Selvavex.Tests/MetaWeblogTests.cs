@@ -56,6 +56,11 @@ public class MetaWeblogTests(SiteFixture site)
         post = site.Rpc(blogId, "metaWeblog.getPost", id, user, Pw);
         Assert.Equal("First, edited", XmlRpc.Member(post, "title"));
         Assert.Equal("<p>Changed</p>", XmlRpc.Member(post, "description"));
+        // The post's own tag line on its page.
+        var tagLine = System.Text.RegularExpressions.Regex.Match(site.NewBrowser().GetText(new Uri(permalink).AbsolutePath),
+            "<p>标签:(.*?)</p>", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
+        Assert.Contains(">Two</a>", tagLine);
+        Assert.DoesNotContain(">One</a>", tagLine);
 
         var recent = XmlRpc.Items(site.Rpc(blogId, "metaWeblog.getRecentPosts", blogId, user, Pw, 10));
         Assert.Equal(new[] { id, draft }, recent.Select(p => XmlRpc.Member(p, "postid")));

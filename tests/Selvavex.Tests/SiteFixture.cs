@@ -161,3 +161,10 @@ public class SiteCollection : ICollectionFixture<SiteFixture> { }
 /// </summary>
 [CollectionDefinition("fresh site")]
 public class FreshSiteCollection : ICollectionFixture<SiteFixture> { }
+
+/// <summary>
+/// A site of its own for the background tasks, whose data file the tests edit as an administrator
+/// would.
+/// </summary>
+[CollectionDefinition("tasks site")]
+public class TasksSiteCollection : ICollectionFixture<SiteFixture> { }

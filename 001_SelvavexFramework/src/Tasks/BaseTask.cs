@@ -52,7 +52,16 @@ namespace Selvavex.Framework.Tasks
                 IfFirstRun = !IfFirstRun;
                 return;
             }
-            this.Run();
+            // An exception left on a timer thread would end the host process: it goes to the host's
+            // output instead, and the next tick runs again.
+            try
+            {
+                this.Run();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e);
+            }
         }
 
         private void RunTimer()

@@ -39,8 +39,9 @@ namespace Selvavex.Framework.Tasks
                 Post entry = new Post();
                 entry.Flag = PostConfigFlags.None;
                 entry.Title = si.Title.Text;
-                // Summary is used as the body; an item with no title or summary throws.
-                entry.Content = si.Summary.Text;
+                // The item's description is the body: .NET reads it into Summary, Mono into Content. An
+                // item with no title or description throws.
+                entry.Content = (si.Summary ?? (TextSyndicationContent)si.Content).Text;
                 entry.BlogId = blogger.Id;
                 entry.Author = blogger.Author;
                 entry.DateCreated = entry.DateModified = entry.DateSyndicated = source.LastUpdatedTime.UtcDateTime;

@@ -3,7 +3,7 @@
     <% var post = (Post)ViewData["Post"]; %>
     <div class="post">
         <h2><a href="<%: post.RelativeLink %>"><%: post.Title %></a></h2>
-        <p><%: post.Author %> <%: post.DateCreated.ToString("yyyy-MM-dd HH:mm") %></p>
+        <p><%: post.Author %> <%: post.DateCreated.ToString("yyyy-MM-dd HH:mm") %> 阅读(<%: post.PageViewCount %>) 聚合(<%: post.AggViewCount %>) 留言(<%: post.FeedbackCount %>)</p>
         <div><%= post.Content %></div>
         <p>标签:
         <% foreach (var tag in post.Tags) { %>
