@@ -51,23 +51,24 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            {
-                connection.Open();
-                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
-                int result = command.ExecuteNonQuery();
-                command.Parameters.Clear();
-                return result;
-            }
+            return Execute(connectionString, commandType, commandText, commandParameters, command => command.ExecuteNonQuery());
         }
 
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return Execute(connectionString, commandType, commandText, commandParameters, command => command.ExecuteScalar());
+        }
+
+        /// <summary>
+        /// Runs the command on a connection of its own, closed afterwards.
+        /// </summary>
+        private static T Execute<T>(string connectionString, CommandType commandType, string commandText, SqlParameter[] commandParameters, System.Func<SqlCommand, T> run)
         {
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
                 SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
-                object result = command.ExecuteScalar();
+                T result = run(command);
                 command.Parameters.Clear();
                 return result;
             }

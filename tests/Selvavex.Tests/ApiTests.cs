@@ -83,9 +83,7 @@ public class ApiTests(SiteFixture site)
     {
         var (blogId, postId, path) = ActiveBlogWithPost("api_comment");
         var reader = site.NewUser("api_reader");
-        var saved = reader.Post("/api.SaveComment", ("__RequestVerificationToken", reader.Token("/Members.Register")),
-            ("BlogId", blogId), ("PostId", postId), ("Comment.Title", "Api title"), ("Comment.Author", "x"),
-            ("Comment.Email", "x@site.test"), ("Comment.SourceUrl", ""), ("Comment.Content", "Api comment body"));
+        var saved = SiteFixture.Comment(reader, blogId, postId, "Api title", "Api comment body");
         Assert.True(Json(saved).GetProperty("Successful").GetBoolean());
         var page = site.NewBrowser().GetText(path);
         Assert.Contains("Api comment body", page);
@@ -97,9 +95,7 @@ public class ApiTests(SiteFixture site)
     {
         var (blogId, postId, path) = ActiveBlogWithPost("api_empty");
         var reader = site.NewUser("api_empty_reader");
-        var refused = reader.Post("/api.SaveComment", ("__RequestVerificationToken", reader.Token("/Members.Register")),
-            ("BlogId", blogId), ("PostId", postId), ("Comment.Title", ""), ("Comment.Author", "x"),
-            ("Comment.Email", "x@site.test"), ("Comment.SourceUrl", ""), ("Comment.Content", "Never stored"));
+        var refused = SiteFixture.Comment(reader, blogId, postId, "", "Never stored");
         Assert.Equal(new[] { "Comment_Title#标题不能为空" }, Messages(refused));
         Assert.DoesNotContain("Never stored", site.NewBrowser().GetText(path));
     }

@@ -86,8 +86,7 @@ public class BloggerAdminTests(SiteFixture site)
     {
         var (owner, blogId) = Blog("bacomments");
         string postId = site.NewPost(blogId, "own_bacomments", "Commented post", "text");
-        var saved = owner.Post($"/api.SaveComment/{blogId}/{postId}", ("__RequestVerificationToken", owner.Token("/Members.Register")),
-            ("Comment.Title", "First comment"), ("Comment.Author", "own_bacomments"), ("Comment.Content", "comment text"));
+        var saved = SiteFixture.Comment(owner, blogId, postId, "First comment", "comment text", "own_bacomments");
         Assert.Contains("\"Successful\":true", Browser.Text(saved));
 
         var page = owner.GetText("/bacomments/admin/comments");

@@ -122,6 +122,15 @@ public sealed class SiteFixture : IDisposable
     }
 
     /// <summary>
+    /// Posts a comment on a post through api.SaveComment as the browser's user.
+    /// </summary>
+    public static HttpResponseMessage Comment(Browser browser, string blogId, string postId, string title, string content,
+        string author = "x", string email = "x@site.test") =>
+        browser.Post("/api.SaveComment", ("__RequestVerificationToken", browser.Token("/Members.Register")),
+            ("BlogId", blogId), ("PostId", postId), ("Comment.Title", title), ("Comment.Author", author),
+            ("Comment.Email", email), ("Comment.SourceUrl", ""), ("Comment.Content", content));
+
+    /// <summary>
     /// Calls an XML-RPC method of the blog's MetaWeblog endpoint and returns the response.
     /// </summary>
     public System.Xml.Linq.XElement Rpc(string blogId, string method, params object[] parameters) =>

@@ -76,9 +76,7 @@ public class TaskTests(SiteFixture site)
         site.NewUser("mail_friend");
         string postId = site.NewPost(blogId, "mail_owner", "Mailed post", "text");
         var reader = site.NewBrowser();
-        var saved = reader.Post("/api.SaveComment", ("__RequestVerificationToken", reader.Token("/Members.Register")),
-            ("BlogId", blogId), ("PostId", postId), ("Comment.Title", "Nice"), ("Comment.Author", "Reader"),
-            ("Comment.Email", "reader@else.test"), ("Comment.SourceUrl", ""), ("Comment.Content", "@mail_friend: look at this"));
+        var saved = SiteFixture.Comment(reader, blogId, postId, "Nice", "@mail_friend: look at this", "Reader", "reader@else.test");
         Assert.Contains("\"Successful\":true", Browser.Text(saved));
 
         var toOwner = Eventually(() => Mails("mail_owner@site.test"), m => m.Count > 0);
