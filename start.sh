@@ -21,11 +21,14 @@ if [ ! -f "$bin" ] || [ -n "$(find "$ROOT" -path "$ROOT/run" -prune -o -path "$R
   flock /tmp/selvavex-build.lock dotnet build "$ROOT/Selvavex.slnx" -nologo -v q >&2
 fi
 
-# The site folder: the web root's files, with Web.config pointing at this run's ports.
+# The site folder: the web root's files, with Web.config pointing at this run's ports. What the
+# site folder already holds of its own (a content folder with other skins, say) is kept.
 SITE="$RUN_DIR/site"
 mkdir -p "$SITE/uploads" "$RUN_DIR/logs" "$RUN_DIR/nginx"
 for f in "$ROOT"/web/*; do
-  [ "$(basename "$f")" = Web.config ] || ln -sfn "$f" "$SITE/$(basename "$f")"
+  name=$(basename "$f")
+  if [ "$name" = Web.config ] || { [ -e "$SITE/$name" ] && [ "$(readlink "$SITE/$name")" != "$f" ]; }; then continue; fi
+  ln -sfn "$f" "$SITE/$name"
 done
 sed -e "s/127\.0\.0\.1,14330/127.0.0.1,$SQL_PORT/" \
     -e "s/\"smtpPort\" value=\"2525\"/\"smtpPort\" value=\"$SMTP_PORT\"/" \

@@ -46,7 +46,7 @@ namespace Selvavex.Framework
             if (controller.Equals("Blogger"))
             {
                 string masterName = GetMasterName(controllerContext);
-                string partialViewPath = string.Format("Content/Blogger.Skins/{1}/controls/{0}", partialViewName, masterName);
+                string partialViewPath = string.Format("~/Content/Blogger.Skins/{1}/controls/{0}.ascx", partialViewName, masterName);
                 result = base.FindPartialView(controllerContext, partialViewPath, useCache);
                 if (result != null && result.View != null)
                     return result;

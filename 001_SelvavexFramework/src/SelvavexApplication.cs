@@ -1,7 +1,7 @@
 /*
  * Sets the web application up when it starts: it leaves FensabexViewEngine as the only view
  * engine, registers the routes that map blog, archive, tag, column, search, feed, API and admin
- * addresses to controllers, and starts the background tasks. Application_Stop stops those tasks
+ * addresses to controllers, and starts the background tasks. Application_End stops those tasks
  * again. Routing tries routes in the order they are added and takes the first that matches. More
  * specific patterns therefore sit above the general {SubFolder}/{action}.{format} and
  * {controller}/{action} routes.
@@ -168,7 +168,7 @@ namespace Selvavex.Framework
 
           RegisterRoutes(RouteTable.Routes);
 
-		  // Runs after the routes are in place. TaskManager.Stop in Application_Stop is its
+		  // Runs after the routes are in place. TaskManager.Stop in Application_End is its
 		  // counterpart.
 		  // The tasks run on timer threads, where HttpContext.Current is null; the settings they read
 		  // through HostInfo and SkinManager are loaded here, inside the first request.
@@ -192,7 +192,7 @@ namespace Selvavex.Framework
 			
 		}
 		
-		protected void Application_Stop()
+		protected void Application_End()
 		{
 			TaskManager.Stop();
 		}

@@ -400,6 +400,7 @@ namespace Selvavex.Framework
         #region static Methods
 
         private static SelvavexProvider provider;
+        private static readonly object sync = new object();
 
         /// <summary>
         /// The instance.
@@ -407,10 +408,13 @@ namespace Selvavex.Framework
         /// <returns></returns>
         protected static SelvavexProvider Instance()
         {
-            if (provider == null)
+            lock (sync)
             {
-                var element = (SelvavexConfigurationSection)ConfigurationManager.GetSection("Selvavex.MVC");
-                provider = element.Providers.GetInstance();
+                if (provider == null)
+                {
+                    var element = (SelvavexConfigurationSection)ConfigurationManager.GetSection("Selvavex.MVC");
+                    provider = element.Providers.GetInstance();
+                }
             }
             return provider;
         }

@@ -894,11 +894,10 @@ namespace Selvavex.Framework.SqlServer
             }
              string[] scriptsArray = new string[scripts.Count];
             scripts.CopyTo(scriptsArray, 0);
-            // This is an ordinal string sort, not a version sort. Multi-digit parts sort by
-            // characters, so "Installation.1.10.0.0.sql" runs before "Installation.1.9.0.0.sql".
-            // Keep part widths consistent if execution order matters. An empty result gives an
-            // empty array, and the installation then runs only StoredProcedures.sql.
-            Array.Sort(scriptsArray);
+            // Sorted by version, so "Installation.1.9.0.0.sql" runs before
+            // "Installation.1.10.0.0.sql". An empty result gives an empty array, and the
+            // installation then runs only StoredProcedures.sql.
+            Array.Sort(scriptsArray, (a, b) => new Version(rgx.Match(a).Groups["version"].Value).CompareTo(new Version(rgx.Match(b).Groups["version"].Value)));
             return scriptsArray;
         }
 

@@ -83,10 +83,10 @@ public class ApiTests(SiteFixture site)
     {
         var (blogId, postId, path) = ActiveBlogWithPost("api_comment");
         var reader = site.NewUser("api_reader");
-        var saved = SiteFixture.Comment(reader, blogId, postId, "Api title", "Api comment body");
+        var saved = SiteFixture.Comment(reader, blogId, postId, "Api title", "Api <b>comment</b> body");
         Assert.True(Json(saved).GetProperty("Successful").GetBoolean());
         var page = site.NewBrowser().GetText(path);
-        Assert.Contains("Api comment body", page);
+        Assert.Contains("Api &lt;b&gt;comment&lt;/b&gt; body", page);
         Assert.Contains("api_reader", page);
     }
 
@@ -120,14 +120,16 @@ public class ApiTests(SiteFixture site)
         var (_, postId, path) = ActiveBlogWithPost("ajax_owner");
         var parts = path.Split('/');
         var reader = site.NewUser("ajax_reader");
-        (string, string)[] Form(string subFolder) => new[] {
+        (string, string)[] Form(string subFolder, string title = "Ajax title", string id = null) => new[] {
             ("__RequestVerificationToken", reader.Token("/Members.Register")), ("Subfolder", subFolder),
-            ("year", parts[3]), ("month", parts[4]), ("day", parts[5]), ("id", postId),
-            ("Comment.Title", "Ajax title"), ("Comment.Author", "x"), ("Comment.Email", "x@site.test"),
-            ("Comment.SourceUrl", ""), ("Comment.Content", "Ajax comment body") };
+            ("year", parts[3]), ("month", parts[4]), ("day", parts[5]), ("id", id ?? postId),
+            ("Comment.Title", title), ("Comment.Author", "x"), ("Comment.Email", "x@site.test"),
+            ("Comment.SourceUrl", ""), ("Comment.Content", "Ajax <b>comment</b> body") };
 
         Assert.Equal("true", Browser.Text(reader.Post("/AjaxHelper.SaveComment", Form("ajax_ownerb"))));
-        Assert.Contains("Ajax comment body", site.NewBrowser().GetText(path));
+        Assert.Contains("Ajax &lt;b&gt;comment&lt;/b&gt; body", site.NewBrowser().GetText(path));
+        Assert.Equal("false", Browser.Text(reader.Post("/AjaxHelper.SaveComment", Form("ajax_ownerb", ""))));
+        Assert.Equal("/Errors.PostNotFound", Browser.Location(reader.Post("/AjaxHelper.SaveComment", Form("ajax_ownerb", id: "99999"))));
 
         site.NewUser("ajax_idle");
         site.NewBlog("ajax_idleb", "ajax_idle");

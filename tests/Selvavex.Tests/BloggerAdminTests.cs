@@ -19,6 +19,12 @@ public class BloggerAdminTests(SiteFixture site)
     private string NewTag(string blogId, string sub, string name) =>
         site.Rpc(blogId, "wp.newCategory", blogId, "own_" + sub, SiteFixture.Password, new Dictionary<string, object> { ["name"] = name }).Value;
 
+    /// <summary>
+    /// Presses a Delete button of an admin page: posts its form with the user's anti-forgery token.
+    /// </summary>
+    private static HttpResponseMessage Delete(Browser user, string action) =>
+        user.Post(action, ("__RequestVerificationToken", user.Token("/Members.Register")));
+
     [Fact]
     public void PostsListsAllPostsWithPagerDeletesAndFiltersByTag()
     {
@@ -32,7 +38,7 @@ public class BloggerAdminTests(SiteFixture site)
         var page = owner.GetText("/baposts/admin");
         Assert.Contains("Draft post", page);
         Assert.Contains($"href=\"/baposts/admin/editpost?Id={draft}\"", page);
-        Assert.Contains($"href=\"/baposts/admin/posts?Id={draft}\"", page);
+        Assert.Contains($"<form method=\"post\" action=\"/baposts/admin/posts?Id={draft}\">", page);
         Assert.DoesNotContain("Tagged post", page);
         Assert.Contains("href=/baposts/admin/posts?page=1>", page);
         Assert.Contains("Tagged post", owner.GetText("/baposts/admin/posts?page=1"));
@@ -41,7 +47,10 @@ public class BloggerAdminTests(SiteFixture site)
         Assert.Contains("Tagged post", byTag);
         Assert.DoesNotContain("Filler", byTag);
 
-        Assert.DoesNotContain("Draft post", owner.GetText($"/baposts/admin/posts?Id={draft}"));
+        // A link (from another site, say) deletes nothing; the form without its token neither.
+        Assert.Contains("Draft post", owner.GetText($"/baposts/admin/posts?Id={draft}"));
+        Assert.Equal(HttpStatusCode.InternalServerError, owner.Post($"/baposts/admin/posts?Id={draft}").StatusCode);
+        Assert.DoesNotContain("Draft post", Browser.Text(Delete(owner, $"/baposts/admin/posts?Id={draft}")));
         Assert.DoesNotContain("Draft post", owner.GetText("/baposts/admin/posts"));
     }
 
@@ -53,15 +62,19 @@ public class BloggerAdminTests(SiteFixture site)
         var form = owner.GetText("/baedit/admin/editpost");
         Assert.Contains("name=\"Post.Title\"", form);
         Assert.Contains("name=\"edittag\"", form);
+        string token = owner.Token("/baedit/admin/editpost");
+        // A form posted from elsewhere, without the token, stores nothing.
+        Assert.Equal(HttpStatusCode.InternalServerError, owner.Post("/baedit/admin/editpost", ("Post.Id", ""),
+            ("Post.Title", "Forged post"), ("Post.Content", "x"), ("Post.IsActive", "true")).StatusCode);
 
-        var created = owner.Post("/baedit/admin/editpost", ("Post.Id", ""), ("Post.Title", "Made in admin"),
+        var created = owner.Post("/baedit/admin/editpost", ("__RequestVerificationToken", token), ("Post.Id", ""), ("Post.Title", "Made in admin"),
             ("Post.Content", "admin text"), ("edittag", "true"), ("edittag", "false"), ("Post.IsActive", "true"), ("Post.IsActive", "false"));
         Assert.Equal(HttpStatusCode.Found, created.StatusCode);
         string id = Regex.Match(Browser.Location(created), @"[?&]Id=(\d+)", RegexOptions.IgnoreCase).Groups[1].Value;
         Assert.Contains("Made in admin", owner.GetText($"/baedit/admin/posts?TagId={tagId}"));
         Assert.Contains("value=\"Made in admin\"", owner.GetText($"/baedit/admin/editpost?Id={id}"));
 
-        var updated = owner.Post($"/baedit/admin/editpost?Id={id}", ("Post.Id", id), ("Post.Title", "Changed in admin"),
+        var updated = owner.Post($"/baedit/admin/editpost?Id={id}", ("__RequestVerificationToken", token), ("Post.Id", id), ("Post.Title", "Changed in admin"),
             ("Post.Content", "changed text"), ("edittag", "false"), ("Post.IsActive", "false"));
         Assert.Equal(HttpStatusCode.Found, updated.StatusCode);
         Assert.DoesNotContain("Changed in admin", owner.GetText($"/baedit/admin/posts?TagId={tagId}"));
@@ -69,7 +82,7 @@ public class BloggerAdminTests(SiteFixture site)
 
         foreach (var (title, text, error) in new[] { ("", "text", "标题不能为空"), ("Title", "", "内容不能为空"), (new string('x', 129), "text", "标题超出长度") })
         {
-            var refused = owner.Post("/baedit/admin/editpost", ("Post.Id", ""), ("Post.Title", title), ("Post.Content", text), ("edittag", "false"));
+            var refused = owner.Post("/baedit/admin/editpost", ("__RequestVerificationToken", token), ("Post.Id", ""), ("Post.Title", title), ("Post.Content", text), ("edittag", "false"));
             Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
             Assert.Contains(error, Browser.Text(refused));
             Assert.Contains("name=\"Post.Title\"", Browser.Text(refused));
@@ -77,7 +90,7 @@ public class BloggerAdminTests(SiteFixture site)
         Assert.Contains("<h3>Posts (1)</h3>", owner.GetText("/baedit/admin/posts"));
 
         // The redirect after storing leads to the post's page.
-        Assert.Contains("admin text", owner.GetText(Browser.Location(owner.Post("/baedit/admin/editpost", ("Post.Id", ""),
+        Assert.Contains("admin text", owner.GetText(Browser.Location(owner.Post("/baedit/admin/editpost", ("__RequestVerificationToken", token), ("Post.Id", ""),
             ("Post.Title", "Shown post"), ("Post.Content", "admin text"), ("edittag", "false"), ("Post.IsActive", "true")))));
     }
 
@@ -91,9 +104,10 @@ public class BloggerAdminTests(SiteFixture site)
 
         var page = owner.GetText("/bacomments/admin/comments");
         Assert.Contains("First comment", page);
-        var delete = Regex.Match(page, "href=\"(/bacomments/admin/comments\\?Id=\\d+)\"");
+        var delete = Regex.Match(page, "<form method=\"post\" action=\"(/bacomments/admin/comments\\?Id=\\d+)\">");
         Assert.True(delete.Success);
-        Assert.DoesNotContain("First comment", owner.GetText(delete.Groups[1].Value));
+        Assert.Contains("First comment", owner.GetText(delete.Groups[1].Value));
+        Assert.DoesNotContain("First comment", Browser.Text(Delete(owner, delete.Groups[1].Value)));
     }
 
     [Fact]
@@ -137,9 +151,10 @@ public class BloggerAdminTests(SiteFixture site)
         string drop = NewTag(blogId, "batags", "droptag");
         var page = owner.GetText("/batags/admin/tags");
         Assert.Contains("droptag", page);
-        Assert.Contains($"href=\"/batags/admin/tags?id={drop}\"", page);
+        Assert.Contains($"<form method=\"post\" action=\"/batags/admin/tags?id={drop}\">", page);
 
-        var after = owner.GetText($"/batags/admin/tags?id={drop}");
+        Assert.Contains("droptag", owner.GetText($"/batags/admin/tags?id={drop}"));
+        var after = Browser.Text(Delete(owner, $"/batags/admin/tags?id={drop}"));
         Assert.Contains("keeptag", after);
         Assert.DoesNotContain("droptag", after);
     }
@@ -168,10 +183,11 @@ public class BloggerAdminTests(SiteFixture site)
             Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
             Assert.Contains("Sorry, an error occurred", Browser.Text(refused));
         }
-        other.Get($"/barefuse/admin/posts?Id={postId}");
+        Delete(other, $"/barefuse/admin/posts?Id={postId}");
         other.Post("/barefuse/admin/settings", ("__RequestVerificationToken", other.Token("/Members.Register")),
             ("Blogger.Title", "Hijacked"), ("Blogger.PageSize", "10"), ("SkinName", "Default"));
-        other.Post("/barefuse/admin/editpost", ("Post.Id", postId), ("Post.Title", "Hijacked post"), ("Post.Content", "x"));
+        other.Post("/barefuse/admin/editpost", ("__RequestVerificationToken", other.Token("/Members.Register")),
+            ("Post.Id", postId), ("Post.Title", "Hijacked post"), ("Post.Content", "x"));
         var posts = owner.GetText("/barefuse/admin/posts");
         Assert.Contains("Guarded post", posts);
         Assert.DoesNotContain("Hijacked", posts);

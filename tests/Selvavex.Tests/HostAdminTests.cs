@@ -29,6 +29,9 @@ public class HostAdminTests(SiteFixture site)
             ("SubFolder", "sneaky"), ("Ownername", "not_host_admin"));
         Assert.NotEqual(HttpStatusCode.Found, posted.StatusCode);
         Assert.DoesNotContain("/sneaky\"", site.Admin.GetText("/HostAdmin.Bloggers"));
+        var list = user.Get("/HostAdmin.Bloggers");
+        Assert.Equal(HttpStatusCode.InternalServerError, list.StatusCode);
+        Assert.DoesNotContain("<td>", Browser.Text(list));
 
         var anonymous = site.NewBrowser().Get("/HostAdmin.CreateBlogger");
         Assert.StartsWith("/Members.Login?ReturnUrl=", Browser.Location(anonymous));

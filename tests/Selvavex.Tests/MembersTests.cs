@@ -41,7 +41,10 @@ public class MembersTests(SiteFixture site)
     {
         site.NewUser("login_user");
         var wrong = site.NewBrowser();
-        Assert.Equal("/Home.Index", Browser.Location(Login(wrong, "login_user", "wrong-password")));
+        var refused = Login(wrong, "login_user", "wrong-password");
+        Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+        Assert.Contains("The username or password provided is incorrect.", Browser.Text(refused));
+        Assert.Contains("name=\"username\"", Browser.Text(refused));
         Assert.False(SignedIn(wrong));
 
         var browser = site.NewBrowser();
@@ -72,7 +75,7 @@ public class MembersTests(SiteFixture site)
         Assert.Equal("/Members.ChangePasswordSuccess", Browser.Location(changed));
         Assert.Contains("Your password has been changed.", browser.GetText("/Members.ChangePasswordSuccess"));
 
-        Assert.Equal("/Home.Index", Browser.Location(Login(site.NewBrowser(), "change_user", SiteFixture.Password)));
+        Assert.Contains("The username or password provided is incorrect.", Browser.Text(Login(site.NewBrowser(), "change_user", SiteFixture.Password)));
         Assert.Equal("/My.Home", Browser.Location(Login(site.NewBrowser(), "change_user", "newsecret")));
     }
 }

@@ -65,9 +65,32 @@ public class MetaWeblogTests(SiteFixture site)
         var recent = XmlRpc.Items(site.Rpc(blogId, "metaWeblog.getRecentPosts", blogId, user, Pw, 10));
         Assert.Equal(new[] { id, draft }, recent.Select(p => XmlRpc.Member(p, "postid")));
 
+        // The blog's pages, read (and so cached) before a change, show the change at once.
+        Assert.Contains("First, edited", site.NewBrowser().GetText("/mw_postsb/"));
+        site.Rpc(blogId, "metaWeblog.editPost", id, user, Pw, PostStruct("First, again", "<p>Again</p>", "Two"), true);
+        Assert.Contains("First, again", site.NewBrowser().GetText("/mw_postsb/"));
+        Assert.Contains("<p>Again</p>", site.NewBrowser().GetText(new Uri(permalink).AbsolutePath));
+
         Assert.Equal("1", site.Rpc(blogId, "blogger.deletePost", "key", id, user, Pw, true).Value);
+        Assert.DoesNotContain("First, again", site.NewBrowser().GetText("/mw_postsb/"));
+        Assert.Equal("/Errors.PostNotFound", Browser.Location(site.NewBrowser().Get(new Uri(permalink).AbsolutePath)));
         recent = XmlRpc.Items(site.Rpc(blogId, "metaWeblog.getRecentPosts", blogId, user, Pw, 10));
         Assert.Equal(new[] { draft }, recent.Select(p => XmlRpc.Member(p, "postid")));
+    }
+
+    [Fact]
+    public void PostsWithAnUnknownCategoryOrNoneAreStored()
+    {
+        var (blogId, user) = Blog("mw_nocat");
+        site.Rpc(blogId, "wp.newCategory", blogId, user, Pw, new Dictionary<string, object> { ["name"] = "Known" });
+        string id = site.Rpc(blogId, "metaWeblog.newPost", blogId, user, Pw, PostStruct("Tagged once", "x", "Known", "Unknown"), true).Value;
+        string bare = site.Rpc(blogId, "metaWeblog.newPost", blogId, user, Pw, new Dictionary<string, object> { ["title"] = "No tags", ["description"] = "x" }, true).Value;
+        Assert.Equal("1", site.Rpc(blogId, "metaWeblog.editPost", bare, user, Pw, PostStruct("No tags, edited", "x", "Unknown"), true).Value);
+
+        var page = site.NewBrowser().GetText(new Uri(XmlRpc.Member(site.Rpc(blogId, "metaWeblog.getPost", id, user, Pw), "permalink")).AbsolutePath);
+        Assert.Contains(">Known</a>", page);
+        Assert.DoesNotContain("Unknown", page);
+        Assert.Equal("No tags, edited", XmlRpc.Member(site.Rpc(blogId, "metaWeblog.getPost", bare, user, Pw), "title"));
     }
 
     [Fact]
@@ -104,12 +127,12 @@ public class MetaWeblogTests(SiteFixture site)
         // Fewer wrong passwords than lock the owner out.
         Assert.Empty(XmlRpc.Items(site.Rpc(blogId, "blogger.getUsersBlogs", "key", user, "wrong-pw")));
         Assert.Equal("", site.Rpc(blogId, "metaWeblog.newPost", blogId, user, "wrong-pw", PostStruct("Intruder", "x"), true).Value);
-        site.Rpc(blogId, "blogger.deletePost", "key", id, user, "wrong-pw", true);
+        Assert.Equal("0", site.Rpc(blogId, "blogger.deletePost", "key", id, user, "wrong-pw", true).Value);
         // A signed-up user who is neither author nor administrator of the blog.
         Assert.Empty(XmlRpc.Items(site.Rpc(blogId, "blogger.getUsersBlogs", "key", "mw_stranger", Pw)));
         Assert.Equal("", site.Rpc(blogId, "metaWeblog.newPost", blogId, "mw_stranger", Pw, PostStruct("Intruder", "x"), true).Value);
         Assert.Equal("0", site.Rpc(blogId, "metaWeblog.editPost", id, "mw_stranger", Pw, PostStruct("Changed", "x"), true).Value);
-        site.Rpc(blogId, "blogger.deletePost", "key", id, "mw_stranger", Pw, true);
+        Assert.Equal("0", site.Rpc(blogId, "blogger.deletePost", "key", id, "mw_stranger", Pw, true).Value);
         Assert.Equal("-1", site.Rpc(blogId, "wp.newCategory", blogId, "mw_stranger", Pw, new Dictionary<string, object> { ["name"] = "Bad" }).Value);
         Assert.Empty(XmlRpc.Items(site.Rpc(blogId, "metaWeblog.getRecentPosts", blogId, "mw_stranger", Pw, 10)));
         var posts = XmlRpc.Items(site.Rpc(blogId, "metaWeblog.getRecentPosts", blogId, user, Pw, 10));

@@ -94,8 +94,12 @@ public class PublicPagesTests(SiteFixture site)
         foreach (var field in new[] { "Title", "Author", "Email", "SourceUrl", "Content" })
             Assert.Contains($"name=\"Comment.{field}\"", page);
 
-        var missing = site.NewBrowser().Get(Regex.Replace(link, @"\d+\.html$", "99999.html"));
-        Assert.Equal("/Errors.PostNotFound", Browser.Location(missing));
+        string missingLink = Regex.Replace(link, @"\d+\.html$", "99999.html");
+        Assert.Equal("/Errors.PostNotFound", Browser.Location(site.NewBrowser().Get(missingLink)));
+        var reader = site.NewBrowser();
+        var comment = reader.Post(missingLink, ("__RequestVerificationToken", reader.Token(link)), ("Comment.Title", "Lost"),
+            ("Comment.Author", "r"), ("Comment.Content", "to nowhere"));
+        Assert.Equal("/Errors.PostNotFound", Browser.Location(comment));
     }
 
     [Fact]
@@ -109,7 +113,8 @@ public class PublicPagesTests(SiteFixture site)
         Assert.Contains("张贴成功", answer);
         var page = site.NewBrowser().GetText(link);
         Assert.Matches(@"<h4>Well said</h4>\s*<p>pp_cmt_reader ", page);
-        Assert.Contains("<i>Agreed</i>", page);
+        Assert.Contains("&lt;i&gt;Agreed&lt;/i&gt;", page);
+        Assert.DoesNotContain("<i>Agreed</i>", page);
         Assert.DoesNotContain("someone else", page);
     }
 
@@ -148,6 +153,45 @@ public class PublicPagesTests(SiteFixture site)
         var month = Regex.Match(site.NewBrowser().GetText("/pp_archb/"), $@"<a href=""(/pp_archb/archive/{y}/{m}\.\w+)"">{y}-{m}</a> \(1\)");
         Assert.True(month.Success, "no month in the archive list");
         Assert.Contains(">Archived post</a>", site.NewBrowser().GetText(month.Groups[1].Value));
+    }
+
+    [Fact]
+    public void ArchivePagersLeadToTheNextPageOfTheSameArchive()
+    {
+        var owner = site.NewUser("pp_pager");
+        string blogId = site.NewBlog("pp_pagerb", "pp_pager");
+        site.Settings(owner, "pp_pagerb", ("Blogger.PageSize", "1"));
+        site.NewPost(blogId, "pp_pager", "Paged one", "text");
+        string id = site.NewPost(blogId, "pp_pager", "Paged two", "text");
+        var date = Regex.Match(PostLink("pp_pagerb", id), @"archive/(\d{4})/(\d{2})/(\d{2})/").Groups;
+        int y = int.Parse(date[1].Value), m = int.Parse(date[2].Value), d = int.Parse(date[3].Value);
+
+        foreach (var url in new[] { $"/pp_pagerb/archive/{y}.html", $"/pp_pagerb/archive/{y}/{m}.html", $"/pp_pagerb/archive/{y}/{m}/{d}.html" })
+        {
+            var next = Regex.Match(site.NewBrowser().GetText(url), "<a href=([^>]+)>下一页</a>");
+            Assert.Equal(url + "?page=1", next.Groups[1].Value);
+            Assert.Contains(">Paged one</a>", site.NewBrowser().GetText(next.Groups[1].Value));
+        }
+    }
+
+    [Fact]
+    public void ABlogReadAllTheTimeStillShowsItsNewPosts()
+    {
+        string blogId = Blog("pp_busy");
+        site.NewPost(blogId, "pp_busy", "Busy one", "text");
+        Assert.Contains("Busy one", site.NewBrowser().GetText("/pp_busyb/"));
+        site.NewPost(blogId, "pp_busy", "Busy two", "text");
+        // Read every 2 s, the cached page of posts and list of months expire all the same.
+        var until = DateTime.UtcNow.AddSeconds(40);
+        string page;
+        do
+        {
+            Thread.Sleep(2000);
+            page = site.NewBrowser().GetText("/pp_busyb/");
+        }
+        while (!page.Contains("Busy two") && DateTime.UtcNow < until);
+        Assert.Contains("Busy two", page);
+        Assert.Matches(@"\d{4}-\d{2}</a> \(2\)", page);
     }
 
     [Fact]

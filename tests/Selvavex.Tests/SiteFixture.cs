@@ -8,14 +8,18 @@ namespace Selvavex.Tests;
 /// Starts the program with start.sh on free ports and a fresh run folder (a fresh database), waits
 /// until the site answers, and stops it when the tests are done.
 /// </summary>
-public sealed class SiteFixture : IDisposable
+public class SiteFixture : IDisposable
 {
     private readonly Process process;
     public string RunDir { get; }
     public int Port { get; }
     public string BaseUrl => $"http://127.0.0.1:{Port}";
 
-    public SiteFixture()
+    public SiteFixture() : this(null) { }
+
+    /// <param name="prepare">Sets the site up before it starts: the start's environment, the
+    /// project's root and the run folder.</param>
+    protected SiteFixture(Action<ProcessStartInfo, string, string> prepare)
     {
         string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         RunDir = Directory.CreateTempSubdirectory("selvavex-").FullName;
@@ -30,6 +34,7 @@ public sealed class SiteFixture : IDisposable
         start.Environment["SQL_PORT"] = FreePort().ToString();
         start.Environment["SMTP_PORT"] = FreePort().ToString();
         start.Environment["RUN_DIR"] = RunDir;
+        prepare?.Invoke(start, root, RunDir);
         process = Process.Start(start);
         process.OutputDataReceived += (_, e) => { };
         process.ErrorDataReceived += (_, e) => { if (e.Data != null) Console.Error.WriteLine(e.Data); };
@@ -170,6 +175,36 @@ public class SiteCollection : ICollectionFixture<SiteFixture> { }
 /// </summary>
 [CollectionDefinition("fresh site")]
 public class FreshSiteCollection : ICollectionFixture<SiteFixture> { }
+
+/// <summary>
+/// A site on a server whose culture writes dates with dots (LANG de_DE), with a content folder of
+/// its own: its Default skin has a print style sheet (tests/Selvavex.Tests/LocalSkin) and its own
+/// control for post lists.
+/// </summary>
+public sealed class LocalSiteFixture() : SiteFixture((start, root, runDir) =>
+{
+    start.Environment["LANG"] = "de_DE.UTF-8";
+    string content = Path.Combine(runDir, "site", "Content"), skins = Path.Combine(content, "Blogger.Skins");
+    CopyFolder(Path.Combine(root, "web/Content/Blogger.Skins"), skins);
+    CopyFolder(Path.Combine(root, "tests/Selvavex.Tests/LocalSkin"), skins);
+    File.CreateSymbolicLink(Path.Combine(content, "blogger.skins"), "Blogger.Skins");
+    File.CreateSymbolicLink(Path.Combine(content, "codesnipper.config"), Path.Combine(root, "web/Content/codesnipper.config"));
+    File.CreateSymbolicLink(Path.Combine(runDir, "site", "content"), "Content");
+})
+{
+    private static void CopyFolder(string from, string to)
+    {
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target, true);
+        }
+    }
+}
+
+[CollectionDefinition("local site")]
+public class LocalSiteCollection : ICollectionFixture<LocalSiteFixture> { }
 
 /// <summary>
 /// A site of its own for the background tasks, whose data file the tests edit as an administrator

@@ -5,7 +5,7 @@
  * month archives and blog tags: these are first looked up in a ContentCache by a formatted key,
  * and a non-null provider result is stored there. A private indexer pairs each cached value with a
  * read counter and lengthens its cache duration as reads grow. Writes go straight to the provider;
- * only CreateTag, DeleteTag and UpdatePost also remove a cached entry.
+ * only CreateTag, UpdateTag, DeleteTag, UpdatePost and DeletePost also remove cached entries.
  */
 using System;
 using Selvavex.Framework.Models;
@@ -53,6 +53,7 @@ namespace Selvavex.Framework.CacheManger
 		}
 
 		private static Cacher me;
+		private static readonly object sync = new object();
 		/// <summary>
 		/// Created on the first read and reused afterwards. The constructor is private, so all
 		/// access goes through this property.
@@ -61,9 +62,12 @@ namespace Selvavex.Framework.CacheManger
 		{
 			get
 			{
-				if (me == null)
+				lock (sync)
 				{
-					me = new Cacher();
+					if (me == null)
+					{
+						me = new Cacher();
+					}
 				}
 				return me;
 			}
@@ -100,11 +104,12 @@ namespace Selvavex.Framework.CacheManger
 		}
 
 		/// <summary>
-		/// A hit raises the entry's read count and reinserts the entry with a duration chosen by
-		/// that count. Reads 1 to 10 keep Short, reads 11 to 20 get Medium, and from the 21st read
-		/// on the entry gets Long. For example, the 11th read sets Value to 11 and reinserts the
-		/// entry with Medium. A miss, or a key whose entry is not a CacheItem, returns null so the
-		/// caller falls back to the provider.
+		/// A hit raises the entry's read count, and the read that moves it to a longer duration
+		/// reinserts the entry with that duration. Reads 1 to 10 keep Short, reads 11 to 20 get
+		/// Medium, and from the 21st read on the entry gets Long. For example, the 11th read sets
+		/// Value to 11 and reinserts the entry with Medium; the reads between leave its expiry as it
+		/// is, so a busy entry still expires. A miss, or a key whose entry is not a CacheItem,
+		/// returns null so the caller falls back to the provider.
 		/// </summary>
 		private object this[string key]
 		{
@@ -124,7 +129,8 @@ namespace Selvavex.Framework.CacheManger
 						duration = CacheDuration.Medium;
 					}
 
-					cacherInternal.Insert(key, i, duration);
+					if (i.Value == 11 || i.Value == 21)
+						cacherInternal.Insert(key, i, duration);
 					return i.o;
 				}
 				return null;
@@ -208,8 +214,8 @@ namespace Selvavex.Framework.CacheManger
 			return r;
 		}
 		/// <summary>
-		/// Cached per blog. CreateTag and DeleteTag clear this key, so a created or deleted tag shows
-		/// on the next call.
+		/// Cached per blog. CreateTag, UpdateTag and DeleteTag clear this key, so a created, changed or
+		/// deleted tag shows on the next call.
 		/// </summary>
 		public override IList<Tag> GetTagsByBlogger(string blogId)
 		{
@@ -259,13 +265,18 @@ namespace Selvavex.Framework.CacheManger
 
 		public override bool DeletePost(string PostId)
 		{
-			return dbprovider.DeletePost(PostId);
+			bool o = dbprovider.DeletePost(PostId);
+			// Only the post's id is known here, so the cached post pages of every blog go.
+			ClearCacher(string.Format(Models.Post.CacherKeyFormat, PostId));
+			cacherInternal.RemoveStartingWith("BlogId:");
+			return o;
 		}
 
 		public override bool UpdatePost(Post post)
 		{
 			bool o = dbprovider.UpdatePost(post);
 			ClearCacher(string.Format(Models.Post.CacherKeyFormat, post.Id));
+			cacherInternal.RemoveStartingWith(string.Format("BlogId:{0};", post.BlogId));
 			return o;
 		}
 
@@ -388,12 +399,17 @@ namespace Selvavex.Framework.CacheManger
 
 		public override bool UpdateTag(Tag tag)
 		{
-			return dbprovider.UpdateTag(tag);
+			bool o = dbprovider.UpdateTag(tag);
+			ClearCacher(string.Format(BloggerTagsKey, tag.BlogId));
+			return o;
 		}
 
 		public override bool DeleteTag(string TagId)
 		{
-			return dbprovider.DeleteTag(TagId);
+			bool o = dbprovider.DeleteTag(TagId);
+			// Only the tag's id is known here, so the cached tag lists of every blog go.
+			cacherInternal.RemoveStartingWith("Tags;Blogger:");
+			return o;
 		}
 
 		public bool DeleteTag(string blogId, string TagId)

@@ -82,6 +82,21 @@ namespace Selvavex.Framework.CacheManger
             return cache.Remove(GetCacheKey(key));
         }
 
+        /// <summary>
+        /// Removes every entry whose key begins with prefix, in every culture.
+        /// </summary>
+        public void RemoveStartingWith(string prefix)
+        {
+            var keys = new System.Collections.Generic.List<string>();
+            foreach (DictionaryEntry entry in cache)
+            {
+                if (((string)entry.Key).StartsWith(prefix, StringComparison.Ordinal))
+                    keys.Add((string)entry.Key);
+            }
+            foreach (string key in keys)
+                cache.Remove(key);
+        }
+
         public IEnumerator GetEnumerator()
         {
             return cache.GetEnumerator();

@@ -75,10 +75,7 @@ namespace Selvavex.Framework.Controllers
                         comment.SourceUrl = "";
                         comment.IsBlogAuthor = comment.Author == post.Author;
                     }
-                    else
-                    {
-                        comment.Content = Utility.RemoveHtmlElement(comment.Content);
-                    }
+                    comment.Content = Utility.RemoveHtmlElement(comment.Content);
                     comment.DateCreated = DateTime.Now.ToUniversalTime().AddHours(blogger.TimeZoneId);
                     comment.DateModified = DateTime.Now.ToUniversalTime().AddHours(blogger.TimeZoneId);
                     comment.IpAddress = Utility.GetUserIpAddress(Request);
@@ -157,8 +154,8 @@ namespace Selvavex.Framework.Controllers
         public JsonResult AnalysisSearchEngine(string referrerUrl)
         {
             SearchEnginesHelper sh = new SearchEnginesHelper();
-            Uri refUrl = new Uri(referrerUrl);
-            string result = sh.QueryReferrer(refUrl);
+            Uri refUrl;
+            string result = Uri.TryCreate(referrerUrl, UriKind.Absolute, out refUrl) ? sh.QueryReferrer(refUrl) : "";
 
             RelatedPostsResult rlt = new RelatedPostsResult();
 

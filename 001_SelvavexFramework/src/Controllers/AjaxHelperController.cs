@@ -27,8 +27,10 @@ namespace Selvavex.Framework.Controllers
             Blogger blog = HostInfo.Current.GetBloggerBySubFolder(Subfolder);
             if (blog == null || !blog.IsActive) { return RedirectToAction("BloggerNotFound", "Errors"); }
             Post post = blog.GetPostById(id);
+            if (post == null) { return RedirectToAction("PostNotFound", "Errors"); }
             ViewData["Post"] = post;
             ViewData["Title"] = string.Format("{0}-{1}", post.Title, blog.Title);
+            bool saved = false;
             if (!blog.AnonymousCommentsEnabled && !User.Identity.IsAuthenticated)
             {
                 ModelState.AddModelError("_FORM", @"当前博客设置您必须登录才可以发表留言，请先登录");
@@ -58,10 +60,7 @@ namespace Selvavex.Framework.Controllers
                             comment.SourceUrl = string.Empty;
                             comment.IsBlogAuthor = (comment.Author.Equals(post.Author));
                         }
-                        else
-                        {
-                            comment.Content = Utility.RemoveHtmlElement(comment.Content);
-                        }
+                        comment.Content = Utility.RemoveHtmlElement(comment.Content);
                         comment.DateCreated = DateTime.Now.ToUniversalTime().AddHours(blog.TimeZoneId);
                         comment.DateModified = DateTime.Now.ToUniversalTime().AddHours(blog.TimeZoneId);
                         comment.IpAddress = Utility.GetUserIpAddress(Request);
@@ -72,6 +71,7 @@ namespace Selvavex.Framework.Controllers
                         comment.SourceUrl = Utility.LegalUrl(comment.SourceUrl);
 
                         post.Save(comment);
+                        saved = true;
                         ModelState.AddModelError("_FORM", @"张贴成功");
                     }
                 }
@@ -81,7 +81,7 @@ namespace Selvavex.Framework.Controllers
                 }
             }
 
-            return Json(true);
+            return Json(saved);
         }
     }
 }

@@ -63,10 +63,10 @@ namespace Selvavex.Framework.Controllers
             {
                 using (var memstream = new MemoryStream())
                 {
-                    using (var xmlstream = XmlWriter.Create(memstream))
+                    var settings = new XmlWriterSettings();
+                    settings.Encoding = new UTF8Encoding(false);
+                    using (var xmlstream = XmlWriter.Create(memstream, settings))
                     {
-                        var settings = new XmlWriterSettings();
-                        settings.Encoding = new UTF8Encoding(false);
                         formatter.WriteTo(xmlstream);
                     }
                     result.Data = System.Text.Encoding.UTF8.GetString(memstream.ToArray());
@@ -105,10 +105,10 @@ namespace Selvavex.Framework.Controllers
             {
                 using (var memstream = new MemoryStream())
                 {
-                    using (var xmlstream = XmlWriter.Create(memstream))
+                    var settings = new XmlWriterSettings();
+                    settings.Encoding = new UTF8Encoding(false);
+                    using (var xmlstream = XmlWriter.Create(memstream, settings))
                     {
-                        var settings = new XmlWriterSettings();
-                        settings.Encoding = new UTF8Encoding(false);
                         formatter.WriteTo(xmlstream);
                     }
                     result.Data = System.Text.Encoding.UTF8.GetString(memstream.ToArray());
@@ -135,9 +135,9 @@ namespace Selvavex.Framework.Controllers
                 var filename = Server.MapPath(Url.Content(string.Format("~/content/Blogger.Skins/{0}/{1}", blogger.Skin.TemplateFolder, s.Href)));
                 if (System.IO.File.Exists(filename) && !string.IsNullOrEmpty(s.Media))
                 {
-                    builder.Append(string.Format("@media {0}\r\n", s.Media));
+                    builder.Append(string.Format("@media {0}\r\n{{\r\n", s.Media));
                     builder.Append(System.IO.File.ReadAllText(filename));
-                    builder.Append("\r\n");
+                    builder.Append("\r\n}\r\n");
                 }
             }
             if (!blogger.Skin.ExcludeDefaultStyle)
@@ -188,10 +188,10 @@ namespace Selvavex.Framework.Controllers
             result.ContentType = "application/rsd+xml";
             using (var memoryStream = new MemoryStream())
             {
-                using (XmlWriter writer = XmlWriter.Create(memoryStream))
+                var settings = new XmlWriterSettings();
+                settings.Encoding = new UTF8Encoding(false);
+                using (XmlWriter writer = XmlWriter.Create(memoryStream, settings))
                 {
-                    var settings = new XmlWriterSettings();
-                    settings.Encoding = new UTF8Encoding(false);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("rsd", "http://archipelago.phrasewise.com/rsd");
                     writer.WriteAttributeString("version", "1.0");

@@ -14,6 +14,15 @@ namespace Selvavex.Framework.Controllers
     public class BloggerAdminController : BaseController
     {
         /// <summary>
+        /// Checks the anti-forgery token of a posted form as [ValidateAntiForgeryToken] does; throws
+        /// when it is missing or does not match.
+        /// </summary>
+        private void CheckAntiForgeryToken()
+        {
+            new ValidateAntiForgeryTokenAttribute { Salt = "Selvavex.MVC" }.OnAuthorization(new AuthorizationContext(ControllerContext));
+        }
+
+        /// <summary>
         /// Edit Post.
         /// </summary>
         /// <param name="SubFolder">The Subfolder.</param>
@@ -64,8 +73,9 @@ namespace Selvavex.Framework.Controllers
             }
             ViewData["CurrentTab"] = "PostsTab";
             var id = Request.QueryString["Id"];
-            if (!string.IsNullOrEmpty(id))
+            if (!string.IsNullOrEmpty(id) && Request.HttpMethod == "POST")
             {
+                CheckAntiForgeryToken();
                 blog.DeletePost(id);
             }
             Selvavex.Framework.Models.Helper.IPageableList<Post> posts = null;
@@ -94,8 +104,9 @@ namespace Selvavex.Framework.Controllers
             {
                 throw new System.AccessViolationException();
             }
-            if (!string.IsNullOrEmpty(Request.QueryString["ID"]))
+            if (!string.IsNullOrEmpty(Request.QueryString["ID"]) && Request.HttpMethod == "POST")
             {
+                CheckAntiForgeryToken();
                 blog.DeleteComment(Request.QueryString["ID"]);
             }
             ViewData["CurrentTab"] = "CommentsTab";
@@ -187,8 +198,9 @@ namespace Selvavex.Framework.Controllers
             {
                 throw new System.AccessViolationException();
             }
-            if (!string.IsNullOrEmpty(Request.QueryString["Id"]))
+            if (!string.IsNullOrEmpty(Request.QueryString["Id"]) && Request.HttpMethod == "POST")
             {
+                CheckAntiForgeryToken();
                 blog.DeleteTag(Request.QueryString["Id"]);
             }
             ViewData["CurrentTab"] = "TagsTab";
@@ -256,6 +268,7 @@ namespace Selvavex.Framework.Controllers
         /// <returns>An action result.</returns>
         [HttpPost]
         [ValidateInput(false)]
+        [ValidateAntiForgeryToken(Salt = "Selvavex.MVC")]
         public ActionResult EditPost(string SubFolder, [Bind(Prefix = "Post", Include = "Id,Title,Content,Description,Slug,IsActive,IsAggreagted,DisplayComments,SyndicateDescriptionOnly,CommentsClosed")] Post post, FormCollection form)
         {
             ValidateRequest = false;
@@ -289,7 +302,7 @@ namespace Selvavex.Framework.Controllers
                 {
                     post.BlogId = blog.Id;
                     post.Author = User.Identity.Name;
-                    post.Description = "";
+                    post.Description = post.Description ?? "";
                     var tagIDs = new List<string>();
                     foreach (Tag t in blog.Tags)
                     {
@@ -298,12 +311,13 @@ namespace Selvavex.Framework.Controllers
                             tagIDs.Add(t.Id);
                         }
                     }
-                    post.Slug = "";
+                    post.Slug = post.Slug ?? "";
                     post.Score = 0;
 
                     if (!string.IsNullOrEmpty(post.Id))
                     {
                         post.DateModified = DateTime.Now.ToUniversalTime().AddHours(blog.TimeZoneId);
+                        post.DateCreated = blog.GetPostById(post.Id, false).DateCreated;
                         blog.UpdatePost(post, tagIDs.ToArray());
                     }
                     else

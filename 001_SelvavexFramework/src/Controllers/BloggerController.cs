@@ -28,7 +28,7 @@ namespace Selvavex.Framework.Controllers
         private string GetCss(Blogger blogger)
         {
             StringBuilder sb = new StringBuilder();
-            IEnumerable<Style> styles = blogger.Skin.Styles.TakeWhile(t =>
+            IEnumerable<Style> styles = blogger.Skin.Styles.Where(t =>
                            string.IsNullOrEmpty(t.Conditional) || string.IsNullOrEmpty(t.Title));
             foreach (var item in styles)
             {
@@ -38,8 +38,8 @@ namespace Selvavex.Framework.Controllers
                 }
                 sb.Append(string.Format("<link type=\"text/css\" rel=\"Stylesheet\" href=\"{0}\"",
                     Url.Content(string.Format("~/content/blogger.skins/{0}/{1}", blogger.Skin.TemplateFolder, item.Href))));
-                if (!string.IsNullOrEmpty(item.Title)) sb.Append(string.Format(" title={0} ", item.Title));
-                if (!string.IsNullOrEmpty(item.Media)) sb.Append(string.Format(" media={0} ", item.Media));
+                if (!string.IsNullOrEmpty(item.Title)) sb.Append(string.Format(" title=\"{0}\" ", item.Title));
+                if (!string.IsNullOrEmpty(item.Media)) sb.Append(string.Format(" media=\"{0}\" ", item.Media));
                 sb.Append("/>");
                 if (!string.IsNullOrEmpty(item.Conditional))
                 {
@@ -100,6 +100,8 @@ namespace Selvavex.Framework.Controllers
                 id = id.Substring(id.LastIndexOf('_') + 1);
 
             Post post = blogger.GetPostById(id);
+            if (post == null)
+                return RedirectToAction("PostNotFound", "Errors");
             ViewData["Post"] = post;
             ViewData["Title"] = string.Format("{0}-{1}", post.Title, blogger.Title);
 
@@ -135,10 +137,7 @@ namespace Selvavex.Framework.Controllers
                             comment.SourceUrl = "";
                             comment.IsBlogAuthor = comment.Author == post.Author;
                         }
-                        else
-                        {
-                            comment.Content = Utility.RemoveHtmlElement(comment.Content);
-                        }
+                        comment.Content = Utility.RemoveHtmlElement(comment.Content);
                         comment.DateCreated = DateTime.Now.ToUniversalTime().AddHours(blogger.TimeZoneId);
                         comment.DateModified = DateTime.Now.ToUniversalTime().AddHours(blogger.TimeZoneId);
                         comment.IpAddress = Utility.GetUserIpAddress(Request);
@@ -263,7 +262,10 @@ namespace Selvavex.Framework.Controllers
         {
             Blogger blogger = HostInfo.Current.GetBloggerBySubFolder(Subfolder);
             IPageableList<Post> posts = blogger.GetPostsByTag(TagId, CurrentPage);
-            string TagTitle=blogger.Tags.Single(tag => tag.Id.Equals(TagId)).Title;
+            Tag CurrentTag = blogger.Tags.SingleOrDefault(tag => tag.Id.Equals(TagId));
+            if (CurrentTag == null)
+                return RedirectToAction("PageNotFound", "Errors");
+            string TagTitle=CurrentTag.Title;
             ViewData["Posts"] = posts;
             ViewData["Title"] = string.Format("标签:{0}-{1}",TagTitle, blogger.Title);
             ViewData["Selvavex.MVC.Css"] = GetCss(blogger);

@@ -63,6 +63,9 @@ namespace Selvavex.Framework.Controllers
         #region Blogger管理
         public ActionResult Bloggers()
         {
+            var user = Membership.GetUser();
+            if (user == null || !user.IsHostAdmin())
+                throw new AccessDeniedException("您无权访问所需资源");
             ViewData["CurrentTab"] = "BloggersTab";
 
             var bloggers=Cacher.Current.GetBloggers();

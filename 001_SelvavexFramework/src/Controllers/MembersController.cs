@@ -146,8 +146,8 @@ namespace Selvavex.Framework.Controllers
 
             ViewData["rememberMe"] = rememberMe;
 
-            // On failure this redirects, so the model errors and rememberMe never reach a view.
-            return RedirectToAction("Index", "Home");
+            // On failure the form is shown again with the model errors.
+            return View();
         }
 
         public ActionResult Logout()

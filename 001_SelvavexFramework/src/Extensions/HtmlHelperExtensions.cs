@@ -102,7 +102,7 @@ namespace Selvavex.Framework.Extensions
         {
             string html = "";
             StringBuilder sb = new StringBuilder();
-            double maxCount = tags.Max(tag => tag.Count);
+            double maxCount = tags.Count == 0 ? 0 : tags.Max(tag => tag.Count);
             foreach (Tag t in tags)
             {
                 string css = "smallest";

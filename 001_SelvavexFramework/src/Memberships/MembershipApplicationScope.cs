@@ -10,9 +10,12 @@ namespace Selvavex.Framework.Memberships
     /// <summary>
     /// 通过application名来划分用户集合
     /// 每个存储过程必须传入@ApplicationName参数来指定用户属于假想多用户的世界中的哪一个
+    /// The application name is one value for the whole process, so one scope at a time holds it:
+    /// a request that opens a scope waits until the scope of another has been disposed.
     /// </summary>
     public sealed class MembershipApplicationScope : IDisposable
     {
+        static readonly object sync = new object();
         string currentApplicationName;
 
         /// <summary>
@@ -27,6 +30,7 @@ namespace Selvavex.Framework.Memberships
         /// <returns></returns>
         public static MembershipApplicationScope SetApplicationName(string applicationName)
         {
+            System.Threading.Monitor.Enter(sync);
             MembershipApplicationScope scope = new MembershipApplicationScope();
             scope.currentApplicationName = Membership.ApplicationName;
 
@@ -46,6 +50,7 @@ namespace Selvavex.Framework.Memberships
             string name = currentApplicationName;
             Roles.ApplicationName = name;
             Membership.ApplicationName = name;
+            System.Threading.Monitor.Exit(sync);
         }
 
     }

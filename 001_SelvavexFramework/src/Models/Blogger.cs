@@ -275,7 +275,7 @@ namespace Selvavex.Framework.Models
                 MembershipUser user = Membership.GetUser();
                 if (user == null)
                     return false;
-                return user.IsBloggerAuthor(this);
+                return user.IsBloggerAdmin(this);
             }
         }
 
@@ -286,7 +286,7 @@ namespace Selvavex.Framework.Models
                 MembershipUser user = Membership.GetUser();
                 if (user == null)
                     return false;
-                return user.IsBloggerAdmin(this);
+                return user.IsBloggerAuthor(this);
             }
         }
         public IList<Post> GetFeeds()
@@ -309,17 +309,19 @@ namespace Selvavex.Framework.Models
         public IPageableList<Post> GetPostsByYear(int year, int PageIndex)
         {
             var result = Cacher.Current.GetPostsByYear(Id, year, PageIndex, PageSize, true);
-            result.HomeUrl = RelativeLink;
+            result.HomeUrl = String.Format(CultureInfo.InvariantCulture, "{0}/archive/{1}{2}", RelativeLink, year, HostInfo.Current.UrlExtension);
             return result;
         }
         public IPageableList<Post> GetPostsByMonth(int year, int month, int PageIndex)
         {
             var result = Cacher.Current.GetPostsByMonth(Id, year, month, PageIndex, PageSize, true);
+            result.HomeUrl = ArchiveMonthUrl(year, month);
             return result;
         }
         public IPageableList<Post> GetPostsByDay(int year, int month, int day, int PageIndex)
         {
             var result = Cacher.Current.GetPostsByDay(Id, year, month, day, PageIndex, PageSize, true);
+            result.HomeUrl = String.Format(CultureInfo.InvariantCulture, "{0}/archive/{1}/{2}/{3}{4}", RelativeLink, year, month, day, HostInfo.Current.UrlExtension);
             return result;
         }
         public IPageableList<Post> GetPostsByTag(string tag, int pageIndex, bool activeOnly)
@@ -386,7 +388,7 @@ namespace Selvavex.Framework.Models
             {
                 return link;
             }
-            return link;
+            return string.Empty;
         }
         public string SavePost(Post post, string[] tags)
         {

@@ -137,17 +137,21 @@ namespace Selvavex.Framework.Models
         }
         #endregion
 
+        private static readonly object sync = new object();
         /// <summary>
-        /// Lazy creation with no lock, so two first callers on different threads can each build an
-        /// instance and subscribe its handlers.
+        /// Lazy creation under a lock, so two first callers on different threads get the same
+        /// instance.
         /// </summary>
         public static HostInfo Current
         {
             get
             {
-                if (HostInfo.instance == null)
+                lock (sync)
                 {
-                    HostInfo.instance = new HostInfo();
+                    if (HostInfo.instance == null)
+                    {
+                        HostInfo.instance = new HostInfo();
+                    }
                 }
                 return HostInfo.instance;
             }

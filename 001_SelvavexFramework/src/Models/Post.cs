@@ -127,7 +127,7 @@ namespace Selvavex.Framework.Models
                 {
                     key = String.Format(CultureInfo.InvariantCulture, "{0}_{1}", Slug, key);
                 }
-                return String.Format(CultureInfo.InvariantCulture, "{2}/archive/{0}/{1}{3}", DateCreated.ToString("yyyy/MM/dd"), 
+                return String.Format(CultureInfo.InvariantCulture, "{2}/archive/{0}/{1}{3}", DateCreated.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), 
                        key, Models.HostInfo.Current.GetBloggerById(BlogId).RelativeLink,
                        Models.HostInfo.Current.UrlExtension);
                 

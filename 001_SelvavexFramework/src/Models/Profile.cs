@@ -17,6 +17,13 @@ namespace Selvavex.Framework.Models
             BirthDay = System.DateTime.MinValue;
             Username = username;
         }
+
+        /// <summary>
+        /// For the serializer, which fills the saved values in.
+        /// </summary>
+        private Profile()
+        {
+        }
         #endregion
 		#region 属性
         /// <summary>
@@ -70,10 +77,10 @@ namespace Selvavex.Framework.Models
                 System.Web.Script.Serialization.JavaScriptSerializer jss = new System.Web.Script.Serialization.JavaScriptSerializer();
                 if (member.Comment != null)
                 {
-                    object pro = jss.DeserializeObject(member.Comment);
+                    Profile pro = jss.Deserialize<Profile>(member.Comment);
                     if (pro != null)
                     {
-                        profile = pro as Profile;
+                        profile = pro;
                     }
                 }
                 return profile;

@@ -88,7 +88,10 @@ namespace Selvavex.Framework.Tasks
 
         public static void AddAction(TYPE o)
         {
-            actions.Add(o);
+            lock (actions)
+            {
+                actions.Add(o);
+            }
         }
         /// <summary>
         /// 返回事件对象.
@@ -97,10 +100,10 @@ namespace Selvavex.Framework.Tasks
         {
             get
             {
-                // The array is sized before the lock, so items added in between make CopyTo throw.
-                TYPE[] actionsArray = new TYPE[actions.Count];
+                TYPE[] actionsArray;
                 lock (actions)
                 {
+                    actionsArray = new TYPE[actions.Count];
                     actions.CopyTo(actionsArray, 0);
                     // Reading Actions empties the queue, so each action is returned once.
                     actions.Clear();

@@ -26,7 +26,7 @@ namespace Selvavex.Framework.Tasks
             smtpHost = element.Settings["smtpHost"];
             if (!Int32.TryParse(element.Settings["smtpPort"], out smtpPort))
             {
-                smtpPort = 23;
+                smtpPort = 25;
             }
             smtpUser = element.Settings["smtpUser"];
             smtpPassword = element.Settings["smtpPassword"];
@@ -80,10 +80,10 @@ namespace Selvavex.Framework.Tasks
 
                         var arg = new
                         {
-                            PostUrl = post.RelativeLink,
+                            PostUrl = HostInfo.Current.GetAbsoluteLink(post.RelativeLink),
                             PostTitle = post.Title,
                             CommentTitle = comment.Title,
-                            CommentUrl = comment.RelativeLink,
+                            CommentUrl = HostInfo.Current.GetAbsoluteLink(comment.RelativeLink),
                             CommentAuthor = comment.Author,
                             IsAnonymous = comment.IsAnonymouse ? "匿名用户" : "注册用户",
                             CommentContent = comment.Content,
@@ -167,23 +167,26 @@ namespace Selvavex.Framework.Tasks
                 var actions = Actions;
                 if (actions.Length == 0) return;
 
-                SmtpClient client = new SmtpClient();
-                client.Host = smtpHost;
-                client.Port = smtpPort;
-                client.EnableSsl = enableSSL;
-                client.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassword);
-
-
-                foreach (MailMessage msg in actions)
+                using (SmtpClient client = new SmtpClient())
                 {
-                    try
-                    {
-                        lock (client)
-                            client.Send(msg);
-                    }
-                    catch
-                    {
+                    client.Host = smtpHost;
+                    client.Port = smtpPort;
+                    client.EnableSsl = enableSSL;
+                    client.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassword);
 
+
+                    foreach (MailMessage msg in actions)
+                    {
+                        try
+                        {
+                            lock (client)
+                                client.Send(msg);
+                        }
+                        catch (Exception e)
+                        {
+                            // A refused or unsent mail goes to the host's output, as a failed task run does.
+                            Console.Error.WriteLine(e);
+                        }
                     }
                 }
 

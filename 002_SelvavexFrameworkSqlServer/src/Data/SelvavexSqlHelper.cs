@@ -182,7 +182,7 @@ namespace Selvavex.Framework.SqlServer.Data
                        
                        DataHelper.MakeInParam("@UserName",UserName),
 							                        DataHelper.MakeInParam("@UpdateLastLoginActivityDate",UpdateLastLoginActivityDate),
-                           DataHelper.MakeInParam("@CurrentTimeUtc",DateTime.UtcNow)
+                           DataHelper.MakeInParam("@CurrentTimeUtc",CurrentTimeUtc)
 
 							 };
 
@@ -782,7 +782,7 @@ namespace Selvavex.Framework.SqlServer.Data
         {
             SqlParameter[] p ={
                                DataHelper.MakeInParam("@UserName",UserName),
-                               DataHelper.MakeInParam("@NewPasswordCorrect",NewPassword),
+                               DataHelper.MakeInParam("@NewPassword",NewPassword),
                                DataHelper.MakeInParam("@PasswordSalt",PasswordSalt),
                                DataHelper.MakeInParam("@MaxInvalidPasswordAttempts",MaxInvalidPasswordAttempts),
                                DataHelper.MakeInParam("@PasswordAttemptWindow",PasswordAttemptWindow),
@@ -999,7 +999,7 @@ namespace Selvavex.Framework.SqlServer.Data
             return NonQueryInt("selvavex_Paths_CreatePath", p);
         }
 
-        public static int PersonalizationGetApplicationId(string ApplicationName, Guid? ApplicationId)
+        public static int PersonalizationGetApplicationId(string ApplicationName, out Guid? ApplicationId)
         {
             // SqlDbType.UniqueIdentifier has a fixed 16-byte width, so SqlClient does not use the
             // size given here for this type.
@@ -1008,7 +1008,9 @@ namespace Selvavex.Framework.SqlServer.Data
                                DataHelper.MakeInParam("@ApplicationName",ApplicationName),
                                parm
                               };
-            return NonQueryInt("selvavex_Personalization_GetApplicationId", p);
+            int ret = NonQueryInt("selvavex_Personalization_GetApplicationId", p);
+            ApplicationId = parm.Value as Guid?;
+            return ret;
         }
 
         /// <summary>
@@ -1127,11 +1129,16 @@ namespace Selvavex.Framework.SqlServer.Data
                                DataHelper.MakeInParam("@PageSize", PageSize),
                                parm
                               };
-            // The reader is returned still open and holds the connection until the caller closes
-            // it.
+            // SqlClient fills the output parameter only once the reader is closed, so the rows are
+            // read into memory first and the connection is released before the count is read.
             IDataReader reader= GetReader("selvavex_MemberShip_FindUsersByNameOrEmail", p);
+            DataTable users = new DataTable();
+            using (reader)
+            {
+                users.Load(reader);
+            }
             totalRecords = (int)parm.Value;
-            return reader;
+            return users.CreateDataReader();
         }
 
         public static IDataReader MembershipGetAllUsers(string ApplicationName, int? PageIndex, int? PageSize, int? TotalCount)
@@ -1216,6 +1223,7 @@ namespace Selvavex.Framework.SqlServer.Data
                                DataHelper.MakeInParam("@ApplicationName",ApplicationName),
                                DataHelper.MakeInParam("@PropertyNames",PropertyNames),
                                DataHelper.MakeInParam("@PropertyValuesString",PropertyValuesString),
+                               DataHelper.MakeInParam("@PropertyValuesBinary",PropertyValuesBinary),
                                DataHelper.MakeInParam("@Username",UserName),
                                DataHelper.MakeInParam("@IsUserAnonymous",IsUserAnonymous),
                                DataHelper.MakeInParam("@CurrentTimeUtc",CurrentTimeUtc)                               
@@ -1223,7 +1231,7 @@ namespace Selvavex.Framework.SqlServer.Data
             return NonQueryInt("selvavex_Profile_setProperties", p);
         }
 
-        public static int MembershipCreateUser(string UserName, string Password, string PasswordSalt, string Email, string PasswordQuestion, string PasswordAnswer, bool? IsApproved, DateTime? CurrentTimeUtc, DateTime? CreateDate, bool? UniqueEmail, int? PasswordFormat, Guid? UserId)
+        public static int MembershipCreateUser(string UserName, string Password, string PasswordSalt, string Email, string PasswordQuestion, string PasswordAnswer, bool? IsApproved, DateTime? CurrentTimeUtc, DateTime? CreateDate, bool? UniqueEmail, int? PasswordFormat, out Guid? UserId)
         {
             SqlParameter parm = DataHelper.MakeOutParam("@UserId", SqlDbType.UniqueIdentifier, 4);
             SqlParameter[] p ={
@@ -1240,7 +1248,9 @@ namespace Selvavex.Framework.SqlServer.Data
                                DataHelper.MakeInParam("@PasswordFormat" , PasswordFormat),
                                parm
                               };
-            return NonQueryInt("selvavex_Membership_CreateUser", p);
+            int ret = NonQueryInt("selvavex_Membership_CreateUser", p);
+            UserId = parm.Value as Guid?;
+            return ret;
         }
 
         /// <summary>

@@ -155,8 +155,9 @@ namespace Selvavex.Framework.SqlServer.Memberships
 
             string salt = CreateSalt();
             DateTime now = DateTime.UtcNow;
+            Guid? userId;
             int count = SelvavexSqlHelper.MembershipCreateUser(username, EncodePassword(password, salt), salt, email,
-                passwordQuestion, passwordAnswer, isApproved, now, now, RequiresUniqueEmail, HashedPasswordFormat, null);
+                passwordQuestion, passwordAnswer, isApproved, now, now, RequiresUniqueEmail, HashedPasswordFormat, out userId);
             if (count <= 0)
             {
                 status = MembershipCreateStatus.ProviderError;

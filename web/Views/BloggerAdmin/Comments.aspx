@@ -11,7 +11,7 @@
             <td><%: comment.Content %></td>
             <td><%: comment.DateCreated.ToString("yyyy-MM-dd HH:mm") %></td>
             <td><%: comment.IsActive ? "yes" : "no" %></td>
-            <td><a href="<%: comment.DeleteCommentLink %>" onclick="return confirm('Delete this comment?')">Delete</a></td>
+            <td><form method="post" action="<%: comment.DeleteCommentLink %>"><%= Html.AntiForgeryToken("Selvavex.MVC") %><input type="submit" value="Delete" onclick="return confirm('Delete this comment?')" /></form></td>
         </tr>
         <% } %>
     </table>

@@ -5,9 +5,12 @@
     <h3><%: post != null && !string.IsNullOrEmpty(post.Id) || !string.IsNullOrEmpty(Request.Form["Post.Id"]) ? "Edit post" : "New post" %></h3>
     <%= Html.ValidationSummary() %>
     <% using (Html.BeginForm()) { %>
+        <%= Html.AntiForgeryToken("Selvavex.MVC") %>
         <%= Html.Hidden("Post.Id") %>
         <p><label for="Post_Title">Title</label><br /><%= Html.TextBox("Post.Title", null, new { size = 80 }) %></p>
         <p><label for="Post_Content">Text</label><br /><%= Html.TextArea("Post.Content", new { rows = 20, cols = 80 }) %></p>
+        <p><label for="Post_Description">Description</label><br /><%= Html.TextArea("Post.Description", new { rows = 3, cols = 80 }) %></p>
+        <p><label for="Post_Slug">Slug</label> <%= Html.TextBox("Post.Slug") %></p>
         <p>Tags:
         <% foreach (var tag in Model.Tags) { %>
             <label><%= Html.CheckBox(tag.Title, post == null ? (Request.Form[tag.Title] ?? "").StartsWith("true") : postTags.Contains(tag.Id)) %> <%: tag.Title %></label>

@@ -16,7 +16,7 @@
             <td><%: post.PageViewCount %></td>
             <td><%: post.FeedbackCount %></td>
             <td><a href="<%: post.EditPostLink %>">Edit</a>
-                <a href="<%: post.DeletePostLink %>" onclick="return confirm('Delete this post?')">Delete</a></td>
+                <form method="post" action="<%: post.DeletePostLink %>"><%= Html.AntiForgeryToken("Selvavex.MVC") %><input type="submit" value="Delete" onclick="return confirm('Delete this post?')" /></form></td>
         </tr>
         <% } %>
     </table>

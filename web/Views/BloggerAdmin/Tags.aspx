@@ -7,7 +7,7 @@
         <tr>
             <td><a href="<%: Model.AdminPostsLink %>?TagId=<%: tag.Id %>"><%: tag.Title %></a></td>
             <td><%: tag.Count %></td>
-            <td><a href="<%: tag.DeleteTagLink %>" onclick="return confirm('Delete this tag?')">Delete</a></td>
+            <td><form method="post" action="<%: tag.DeleteTagLink %>"><%= Html.AntiForgeryToken("Selvavex.MVC") %><input type="submit" value="Delete" onclick="return confirm('Delete this tag?')" /></form></td>
         </tr>
         <% } %>
     </table>

@@ -114,9 +114,11 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
                 tmp.SyndicateDescriptionOnly = false;
 
                 IList<string> tarr = new List<string>();
-                foreach (string category in post.categories)
+                foreach (string category in post.categories ?? new string[0])
                 {
-                    tarr.Add(b.Tags.Single(tag => tag.Title == category).Id);
+                    Tag found = b.Tags.SingleOrDefault(tag => tag.Title == category);
+                    if (found != null)
+                        tarr.Add(found.Id);
                 }
                 tmp.Id = b.SavePost(tmp, tarr.ToArray());
                 return tmp.Id;
@@ -147,9 +149,11 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
                 p.IsActive = publish;
 
                 IList<string> tarr = new List<string>();
-                foreach (string category in post.categories)
+                foreach (string category in post.categories ?? new string[0])
                 {
-                    tarr.Add(b.Tags.Single(tag => tag.Title == category).Id);
+                    Tag found = b.Tags.SingleOrDefault(tag => tag.Title == category);
+                    if (found != null)
+                        tarr.Add(found.Id);
                 }
                 b.UpdatePost(p, tarr.ToArray());
                 return true;
@@ -309,7 +313,7 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
                     return false;
                 return b.DeletePost(postid);
             }
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace Selvavex.Framework.Models.Helper
                 return string.Format(CultureInfo.InvariantCulture
                , "{0}/archive/{1}{2}"
                 , HostInfo.Current.GetBloggerById(this.BlogId).RelativeLink
-                , this.ArchiverDate.ToString("yyyy/MM")
+                , this.ArchiverDate.ToString("yyyy/MM", CultureInfo.InvariantCulture)
                 , ".aspx");
             }
         }
