@@ -740,7 +740,7 @@ namespace Selvavex.Framework.SqlServer
         {
             try
             {
-                using (IDataReader reader = SelvavexSqlHelper.GetCurrentInstaledVersion())
+                using (IDataReader reader = SelvavexSqlHelper.GetCurrentInstalledVersion())
                 {
                     if (reader.Read())
                     {

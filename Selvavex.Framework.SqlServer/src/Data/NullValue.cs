@@ -46,9 +46,9 @@ namespace Selvavex.Framework.SqlServer.Data
             return dateTime == NullDateTime;
         }
 
-        public static bool IsNull(Guid dateTime)
+        public static bool IsNull(Guid guid)
         {
-            return dateTime == Guid.Empty;
+            return guid == Guid.Empty;
         }
     }
 }

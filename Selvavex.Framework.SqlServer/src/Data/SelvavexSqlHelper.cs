@@ -502,7 +502,7 @@ namespace Selvavex.Framework.SqlServer.Data
         /// </summary>
         internal static int UpdateBlogger(string Id, string Title,        
             string SubTitle, string SkinId, int TimeZoneId, string News, int ItemCount,int Flag,int BlogType,
-            string TrackingCode,string CustomerMetaTags,string SourceRssUrl,string OwnerName,string CustomCssText)
+            string TrackingCode,string CustomMetaTags,string SourceRssUrl,string OwnerName,string CustomCssText)
         {
             SqlParameter[] p = { 
                                
@@ -516,7 +516,7 @@ namespace Selvavex.Framework.SqlServer.Data
                                 DataHelper.MakeInParam("@Flag",Flag)  ,
                                 DataHelper.MakeInParam("@BlogType",BlogType)  ,
                                 DataHelper.MakeInParam("@Trackingcode",TrackingCode),
-                                DataHelper.MakeInParam("@CustomMetaTags",CustomerMetaTags),
+                                DataHelper.MakeInParam("@CustomMetaTags",CustomMetaTags),
                                 DataHelper.MakeInParam("@SourceRssUrl",SourceRssUrl),
                                 DataHelper.MakeInParam("@OwnerName",OwnerName),
                                 DataHelper.MakeInParam("@CustomCssText",CustomCssText)
@@ -701,7 +701,7 @@ namespace Selvavex.Framework.SqlServer.Data
         /// <summary>
         /// Returns the installed schema version row or rows. The caller must close the reader.
         /// </summary>
-        internal static IDataReader GetCurrentInstaledVersion()
+        internal static IDataReader GetCurrentInstalledVersion()
         {
             return GetReader("selvavex_VersionGetCurrent");
 

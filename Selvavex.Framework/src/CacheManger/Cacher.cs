@@ -42,13 +42,13 @@ namespace Selvavex.Framework.CacheManger
 		/// </summary>
 		private class CacheItem
 		{
-			public object o { get; set; }
-			public int Value { get; set; }
+			public object Item { get; set; }
+			public int Reads { get; set; }
 
-			public CacheItem(object o)
+			public CacheItem(object item)
 			{
-				this.o = o;
-				Value = 0;
+				Item = item;
+				Reads = 0;
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace Selvavex.Framework.CacheManger
 		/// A hit raises the entry's read count, and the read that moves it to a longer duration
 		/// reinserts the entry with that duration. Reads 1 to 10 keep Short, reads 11 to 20 get
 		/// Medium, and from the 21st read on the entry gets Long. For example, the 11th read sets
-		/// Value to 11 and reinserts the entry with Medium; the reads between leave its expiry as it
+		/// Reads to 11 and reinserts the entry with Medium; the reads between leave its expiry as it
 		/// is, so a busy entry still expires. A miss, or a key whose entry is not a CacheItem,
 		/// returns null so the caller falls back to the provider.
 		/// </summary>
@@ -118,20 +118,20 @@ namespace Selvavex.Framework.CacheManger
 				CacheItem i = cacherInternal.Get(key) as CacheItem;
 				if (i != null)
 				{
-					i.Value = i.Value + 1;
+					i.Reads = i.Reads + 1;
 					CacheDuration duration = CacheDuration.Short;
-					if (i.Value > 20)
+					if (i.Reads > 20)
 					{
 						duration = CacheDuration.Long;
 					}
-					else if(i.Value > 10)
+					else if(i.Reads > 10)
 					{
 						duration = CacheDuration.Medium;
 					}
 
-					if (i.Value == 11 || i.Value == 21)
+					if (i.Reads == 11 || i.Reads == 21)
 						cacherInternal.Insert(key, i, duration);
-					return i.o;
+					return i.Item;
 				}
 				return null;
 			}
@@ -265,19 +265,19 @@ namespace Selvavex.Framework.CacheManger
 
 		public override bool DeletePost(string PostId)
 		{
-			bool o = dbprovider.DeletePost(PostId);
+			bool result = dbprovider.DeletePost(PostId);
 			// Only the post's id is known here, so the cached post pages of every blog go.
 			ClearCacher(string.Format(Models.Post.CacherKeyFormat, PostId));
 			cacherInternal.RemoveStartingWith("BlogId:");
-			return o;
+			return result;
 		}
 
 		public override bool UpdatePost(Post post)
 		{
-			bool o = dbprovider.UpdatePost(post);
+			bool result = dbprovider.UpdatePost(post);
 			ClearCacher(string.Format(Models.Post.CacherKeyFormat, post.Id));
 			cacherInternal.RemoveStartingWith(string.Format("BlogId:{0};", post.BlogId));
-			return o;
+			return result;
 		}
 
 		public override string ClearContent(Blogger blogger)
@@ -390,33 +390,33 @@ namespace Selvavex.Framework.CacheManger
 
 		public override string CreateTag(Tag tag)
 		{
-			string o = dbprovider.CreateTag(tag);
+			string result = dbprovider.CreateTag(tag);
 			// Runs after the insert, so the next GetTagsByBlogger call for this BlogId reloads the
 			// list from the provider.
 			ClearCacher(string.Format(BloggerTagsKey, tag.BlogId));
-			return o;
+			return result;
 		}
 
 		public override bool UpdateTag(Tag tag)
 		{
-			bool o = dbprovider.UpdateTag(tag);
+			bool result = dbprovider.UpdateTag(tag);
 			ClearCacher(string.Format(BloggerTagsKey, tag.BlogId));
-			return o;
+			return result;
 		}
 
 		public override bool DeleteTag(string TagId)
 		{
-			bool o = dbprovider.DeleteTag(TagId);
+			bool result = dbprovider.DeleteTag(TagId);
 			// Only the tag's id is known here, so the cached tag lists of every blog go.
 			cacherInternal.RemoveStartingWith("Tags;Blogger:");
-			return o;
+			return result;
 		}
 
 		public bool DeleteTag(string blogId, string TagId)
 		{
-			bool o = dbprovider.DeleteTag(TagId);
+			bool result = dbprovider.DeleteTag(TagId);
 			ClearCacher(string.Format(BloggerTagsKey, blogId));
-			return o;
+			return result;
 		}
 
 		public override string CreateColumn(string blogId, string ColumnName)

@@ -37,7 +37,7 @@ namespace Selvavex.Framework.Configurations
         }
     }
 
-    public static class IPropertyConfigurationCollectionExtensions
+    public static class PropertyConfigurationCollectionExtensions
     {
         /// <summary>
         /// A null collection gives an empty result; a repeated name keeps the last value.

@@ -125,8 +125,8 @@ namespace Selvavex.Framework.Controllers
         [AcceptVerbs(HttpVerbs.Get)]
         public ActionResult UpdatedStatus() {
             IList<string> results = new List<string>();
-            var lasted = Models.HostInfo.Current.GetHomePosts(0);
-            foreach (var l in lasted) {
+            var latest = Models.HostInfo.Current.GetHomePosts(0);
+            foreach (var l in latest) {
                 results.Add(string.Format("<a href=\"{0}\">{1}</a>- by [{2}]",HttpUtility.HtmlAttributeEncode(l.RelativeLink),HttpUtility.HtmlEncode(l.Title),HttpUtility.HtmlEncode(l.Author)));
             }
             return Json(results.ToArray(), JsonRequestBehavior.AllowGet);

@@ -36,23 +36,23 @@ namespace Selvavex.Framework.Extensions
         /// </summary>
         public static string Pager(this HtmlHelper htmlHelper, IPageableList<Post> entities, string divClass, string PreviousText, string NextText)
         {
-            string templete = "<a href={0}>{1}</a>";
+            string template = "<a href={0}>{1}</a>";
             string previous = null, next = null, first = null, last = null;
             if (entities.Previous)
             {
-                previous = string.Format(CultureInfo.InvariantCulture, templete, entities.PreviousUrl, PreviousText);
+                previous = string.Format(CultureInfo.InvariantCulture, template, entities.PreviousUrl, PreviousText);
             }
             if (entities.Next)
             {
-                next = string.Format(CultureInfo.InvariantCulture, templete, entities.NextUrl, NextText);
+                next = string.Format(CultureInfo.InvariantCulture, template, entities.NextUrl, NextText);
             }
             if (entities.PageIndex != 0)
             {
-                first = string.Format(CultureInfo.InvariantCulture, templete, entities.FirstUrl, "首页");
+                first = string.Format(CultureInfo.InvariantCulture, template, entities.FirstUrl, "首页");
             }
             if (entities.PageIndex + 1 != entities.TotalPageCount)
             {
-                last = string.Format(CultureInfo.InvariantCulture, templete, entities.LastUrl, "末页");
+                last = string.Format(CultureInfo.InvariantCulture, template, entities.LastUrl, "末页");
             }
             string str = "";
             if (entities.Next || entities.Previous)
@@ -67,23 +67,23 @@ namespace Selvavex.Framework.Extensions
         /// </summary>
         public static string Pager(this HtmlHelper htmlHelper, IPageableList<Comment> entities, string divClass, string PreviousText, string NextText)
         {
-            string templete = "<a href={0}>{1}</a>";
+            string template = "<a href={0}>{1}</a>";
             string previous = null, next = null, first = null, last = null;
             if (entities.Previous)
             {
-                previous = string.Format(CultureInfo.InvariantCulture, templete, entities.PreviousUrl, PreviousText);
+                previous = string.Format(CultureInfo.InvariantCulture, template, entities.PreviousUrl, PreviousText);
             }
             if (entities.Next)
             {
-                next = string.Format(CultureInfo.InvariantCulture, templete, entities.NextUrl, NextText);
+                next = string.Format(CultureInfo.InvariantCulture, template, entities.NextUrl, NextText);
             }
             if (entities.PageIndex != 0)
             {
-                first = string.Format(CultureInfo.InvariantCulture, templete, entities.FirstUrl, "首页");
+                first = string.Format(CultureInfo.InvariantCulture, template, entities.FirstUrl, "首页");
             }
             if (entities.PageIndex + 1 != entities.TotalPageCount)
             {
-                last = string.Format(CultureInfo.InvariantCulture, templete, entities.LastUrl, "末页");
+                last = string.Format(CultureInfo.InvariantCulture, template, entities.LastUrl, "末页");
             }
             string str = "";
             if (entities.Next || entities.Previous)

@@ -63,27 +63,27 @@ namespace Selvavex.Framework.Models
             Object section = ConfigurationManager.GetSection("Selvavex.MVC");
             if (section != null)
             {
-                SelvavexConfigurationSection joyConfig = (SelvavexConfigurationSection)section;
-                if (joyConfig != null && joyConfig.Settings != null)
+                SelvavexConfigurationSection config = (SelvavexConfigurationSection)section;
+                if (config != null && config.Settings != null)
                 {
-                    Title = joyConfig.Settings.BasicSettings["Title"];
+                    Title = config.Settings.BasicSettings["Title"];
                     // The 10 is overwritten by TryParse; PageSize is set only when the text parses
                     // to a number above zero, otherwise it keeps its earlier value.
                     int pageSize = 10;
-                    if (int.TryParse(joyConfig.Settings.BasicSettings["PageSize"], out pageSize))
+                    if (int.TryParse(config.Settings.BasicSettings["PageSize"], out pageSize))
                     {
                         if (pageSize > 0)
                         {
                             this.PageSize = pageSize;
                         }
                     }
-                    this.UrlExtension = joyConfig.Settings.BasicSettings["UrlExtension"];
-                    this.Host = joyConfig.Settings.BasicSettings["Host"];
+                    this.UrlExtension = config.Settings.BasicSettings["UrlExtension"];
+                    this.Host = config.Settings.BasicSettings["Host"];
 
                     // Parse failure leaves TimeZoneOffset untouched; a parsed value outside
                     // -12..12 falls back to 8, so "14" gives 8 and "-12" is kept.
                     int timeZoneSetting = 8;
-                    if (int.TryParse(joyConfig.Settings.BasicSettings["TimeZoneOffset"], out timeZoneSetting))
+                    if (int.TryParse(config.Settings.BasicSettings["TimeZoneOffset"], out timeZoneSetting))
                     {
                         if (timeZoneSetting > -13 && timeZoneSetting < 13)
                         {
@@ -94,7 +94,7 @@ namespace Selvavex.Framework.Models
                             this.TimeZoneOffset = 8;
                         }
                     }
-                    this.MetaTagApiUploadedFolder = joyConfig.Settings.BasicSettings["MetaTagApiUploadedFolder"];
+                    this.MetaTagApiUploadedFolder = config.Settings.BasicSettings["MetaTagApiUploadedFolder"];
 
                     //code snipper
                     this.AdvertisingEnabled = CodeSnipperSettings.Current.Enabled;
@@ -117,22 +117,22 @@ namespace Selvavex.Framework.Models
         /// <summary>
         /// Backing delegate for SessionStatusChanged; the add and remove accessors combine into it.
         /// </summary>
-        private static EventHandler<SessionStatusChangedEventArgs> Nothing;
+        private static EventHandler<SessionStatusChangedEventArgs> sessionStatusChanged;
         public static event EventHandler<SessionStatusChangedEventArgs> SessionStatusChanged
         {
-            add { Nothing += value; }
-            remove { Nothing -= value; }
+            add { sessionStatusChanged += value; }
+            remove { sessionStatusChanged -= value; }
         }
         /// <summary>
         /// Raised with a null sender; the session id and login status travel in the event args.
         /// </summary>
         internal static void OnSessionStatusChanged(String SessionId, LoginStatus status)
         {
-            if (Nothing != null)
+            if (sessionStatusChanged != null)
             {
                 // The handler list is checked and invoked in two separate reads, not through a
                 // local copy.
-                Nothing(null, new SessionStatusChangedEventArgs(SessionId, status));
+                sessionStatusChanged(null, new SessionStatusChangedEventArgs(SessionId, status));
             }
         }
         #endregion
@@ -222,7 +222,7 @@ namespace Selvavex.Framework.Models
             {
                 int count = 0;
                 // The sums cover every blogger, inactive ones included.
-                Bloggers.ForEach(bloggers => count += bloggers.PostCount);
+                Bloggers.ForEach(blogger => count += blogger.PostCount);
                 return count;
             }
         }
@@ -231,7 +231,7 @@ namespace Selvavex.Framework.Models
             get
             {
                 int count = 0;
-                Bloggers.ForEach(bloggers => count += bloggers.CommentCount);
+                Bloggers.ForEach(blogger => count += blogger.CommentCount);
                 return count;
             }
 
@@ -241,7 +241,7 @@ namespace Selvavex.Framework.Models
             get
             {
                 int count = 0;
-                Bloggers.ForEach(bloggers => count += bloggers.PingTrackCount);
+                Bloggers.ForEach(blogger => count += blogger.PingTrackCount);
                 return count;
             }
         }

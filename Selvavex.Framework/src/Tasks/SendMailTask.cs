@@ -12,7 +12,6 @@ namespace Selvavex.Framework.Tasks
 {
     public class SendMailTask : BaseTask<MailMessage>
     {
-        private static object o = new object();
         private string smtpHost;
         private int smtpPort;
         private string smtpUser;
@@ -63,16 +62,16 @@ namespace Selvavex.Framework.Tasks
                     #region 发送给注册博主
                     var admins = blogger.GetAdministrators();
                     var list = admins.ToList();
-                    IList<string> reciveMails = new List<string>();
+                    IList<string> adminMails = new List<string>();
                     var author = post.Author;
                     foreach (var item in list)
                     {
 
                         var user = Membership.GetUser(item);
                         if (user != null)
-                            reciveMails.Add(Membership.GetUser(item).Email);
+                            adminMails.Add(Membership.GetUser(item).Email);
                     }
-                    if (reciveMails.Count > 0)
+                    if (adminMails.Count > 0)
                     {
 
                         //发送邮件
@@ -89,7 +88,7 @@ namespace Selvavex.Framework.Tasks
                             CommentContent = comment.Content,
                         };
                         //使用Regex匹佩并替换body内容
-                        AddAction(BuildMailMessage(comment.Email, reciveMails.ToArray<string>(), "新留言通知", body.RegexFormat(arg)));
+                        AddAction(BuildMailMessage(comment.Email, adminMails.ToArray<string>(), "新留言通知", body.RegexFormat(arg)));
                     }
                     #endregion
 
@@ -109,17 +108,17 @@ namespace Selvavex.Framework.Tasks
                     tmp = tmp.Substring(1, tmp.IndexOf(':') - 1);
 
                     var users = tmp.Split(',');
-                    IList<string> comReciveMails = new List<string>();
+                    IList<string> mentionedMails = new List<string>();
                     foreach (var item in users)
                     {
                         var user = Membership.GetUser(item);
                         if (user != null && !string.IsNullOrEmpty(user.Email) && user.Email.Contains("@"))
-                            comReciveMails.Add(user.Email);
+                            mentionedMails.Add(user.Email);
                     }
-                    if (comReciveMails.Count > 0)
+                    if (mentionedMails.Count > 0)
                     {
 
-                        string comForSomebodyBody =
+                        string mentionBody =
                         @"<p>您好,{CommentAuthor}在博客文章<a href={PostUrl}>{PostTitle}</a>中有给您的留言,请点击链接查看.:<br/>标题:<a href={CommentUrl}>{CommentTitle}</a><br/>用户:{CommentAuthor}{IsAnonymous}<br/>{CommentContent}<hr/>本邮件通过博客堂@me功能发送，在留言中您只需要输入""@[注册用户姓名]:""即可将留言发送给该用户注册的邮件地址，<b>注意</b>:所有符号请使用半角符号</p>";
                         var arg = new
                         {
@@ -132,7 +131,7 @@ namespace Selvavex.Framework.Tasks
                             CommentContent = comment.Content,
                         };
                         //使用Regex匹佩并替换body内容
-                        AddAction(BuildMailMessage(comment.Email, comReciveMails.ToArray<string>(), "博客堂新留言通知", comForSomebodyBody.RegexFormat(arg)));
+                        AddAction(BuildMailMessage(comment.Email, mentionedMails.ToArray<string>(), "博客堂新留言通知", mentionBody.RegexFormat(arg)));
 
                     }
 

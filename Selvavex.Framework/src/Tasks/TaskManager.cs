@@ -50,9 +50,9 @@ namespace Selvavex.Framework.Tasks
             if (section != null && section.Tasks != null && section.Tasks.Enabled) 
             {
                 IBaseTask objTask;
-                foreach (TaskConfigurationElement ele in section.Tasks)
+                foreach (TaskConfigurationElement element in section.Tasks)
                 {
-                    objTask = (IBaseTask)Activator.CreateInstance(Type.GetType(ele.Type),new object[]{ele});
+                    objTask = (IBaseTask)Activator.CreateInstance(Type.GetType(element.Type),new object[]{element});
                     tasks.Add(objTask);
                 }
             }

@@ -10,8 +10,8 @@ namespace Selvavex.Framework.Tasks
     /// </summary>
     public class ViewCountTask : BaseTask<ViewCounts>
     {
-        public ViewCountTask(TaskConfigurationElement elements)
-            : base(elements)
+        public ViewCountTask(TaskConfigurationElement element)
+            : base(element)
         {            
         }
 

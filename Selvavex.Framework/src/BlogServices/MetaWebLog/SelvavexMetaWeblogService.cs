@@ -12,12 +12,12 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
     public class SelvavexMetaWeblogService : XmlRpcService, IMetaWeblog
     {
         /// <summary>
-        /// 获取当前用户,如果用户登录名和密码错误，返回false
+        /// 验证用户登录名和密码,如果用户登录名和密码错误，返回false
         /// </summary>
         /// <param name="username"></param>
         /// <param name="password"></param>
         /// <returns></returns>
-        private bool GetUser(string username, string password)
+        private bool IsValidLogin(string username, string password)
         {
             if (Membership.ValidateUser(username, password))
                 return true;
@@ -37,7 +37,7 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
         }
         private bool ValidateUser(string username, string password, string blogId)
         {
-            if (!GetUser(username, password))
+            if (!IsValidLogin(username, password))
                 return false;
             if (!IfAuthor(username, blogId))
                 return false;

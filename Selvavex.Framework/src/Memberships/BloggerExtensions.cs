@@ -2,7 +2,7 @@ using Selvavex.Framework.Models;
 
 namespace Selvavex.Framework.Memberships
 {
-    public static class BloggerExptensions
+    public static class BloggerExtensions
     {
         public static string[] GetAuthors(this Blogger blogger)
         {
