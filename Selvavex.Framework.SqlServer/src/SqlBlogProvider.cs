@@ -102,8 +102,7 @@ namespace Selvavex.Framework.SqlServer
                 reader.NextResult();
                 // The total count lets PageableList work out the page count. For example, 45 posts
                 // with a page size of 10 gives 5 pages.
-                IPageableList<Post> postList = new PageableList<Post>(posts, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-                return postList;
+                return new PageableList<Post>(posts, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -151,9 +150,7 @@ namespace Selvavex.Framework.SqlServer
         public override IList<RelatedLinks> GetLinks(string blogId)
         {
             // This always returns a new empty list, since no query runs.
-            IList<RelatedLinks> links=new List<RelatedLinks>();
-
-            return links;
+            return new List<RelatedLinks>();
         }
 
         /// <summary>
@@ -242,8 +239,7 @@ namespace Selvavex.Framework.SqlServer
                     maxItems = DataHelper.GetMaxItems(reader);
                 }
              
-                IPageableList<Comment> commentList=new PageableList<Comment>(comments,pageIndex,pageSize,maxItems);
-                return commentList;
+                return new PageableList<Comment>(comments,pageIndex,pageSize,maxItems);
             }
         }
 
@@ -299,9 +295,7 @@ namespace Selvavex.Framework.SqlServer
                     items.Add(DataHelper.LoadPost(reader));
                 }
                 reader.NextResult();
-                IPageableList<Post> postList = new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-
-                return postList;
+                return new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -324,8 +318,7 @@ namespace Selvavex.Framework.SqlServer
                     items.Add(DataHelper.LoadPost(reader));
                 }
                 reader.NextResult();
-                IPageableList<Post> postList = new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-                return postList;
+                return new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -350,8 +343,7 @@ namespace Selvavex.Framework.SqlServer
                     items.Add(DataHelper.LoadPost(reader));
                 }
                 reader.NextResult();
-                IPageableList<Post> postList = new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-                return postList;
+                return new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -372,8 +364,7 @@ namespace Selvavex.Framework.SqlServer
                     items.Add(DataHelper.LoadPost(reader));
                 }
                 reader.NextResult();
-                IPageableList<Post> postList = new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-                return postList;
+                return new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -396,8 +387,7 @@ namespace Selvavex.Framework.SqlServer
                     items.Add(DataHelper.LoadPost(reader));
                 }
                 reader.NextResult();
-                IPageableList<Post> postList = new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
-                return postList;
+                return new PageableList<Post>(items, pageIndex, pageSize, DataHelper.GetMaxItems(reader));
             }
         }
 
@@ -645,8 +635,7 @@ namespace Selvavex.Framework.SqlServer
                 // No matching external id gives null, not an exception, as the summary says.
                 if (!reader.Read())
                     return null;
-                MembershipUser user=DataHelper.LoadUserFromReader(reader);
-                return user;
+                return DataHelper.LoadUserFromReader(reader);
             }
         }
 

@@ -449,8 +449,7 @@ namespace Selvavex.Framework
         public static SelvavexProvider GetInstance(this DataProviderConfigurationElement element)
         {
             var providerSetting = element.Providers[element.DefaultProvider];
-            var instance = (SelvavexProvider)Activator.CreateInstance(Type.GetType(providerSetting.Type));
-            return instance;
+            return (SelvavexProvider)Activator.CreateInstance(Type.GetType(providerSetting.Type));
         }
     }
 }

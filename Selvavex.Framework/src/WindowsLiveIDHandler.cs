@@ -56,8 +56,7 @@ namespace Selvavex.Framework
                         MembershipUser userByLiveID = windowsLiveLogin.GetUserByLiveId(userData.Id);
                         if (userByLiveID != null)
                         {
-                            var ff = new FormsAuthenticationWrapper();
-                            ff.SetAuthCookie(userByLiveID.UserName, true);
+                            new FormsAuthenticationWrapper().SetAuthCookie(userByLiveID.UserName, true);
 
                             Url = "~/My.Home";
                         }

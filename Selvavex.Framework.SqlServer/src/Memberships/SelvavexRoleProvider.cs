@@ -133,9 +133,8 @@ namespace Selvavex.Framework.SqlServer.Memberships
             {
                 throw new ArgumentException("Role cannot contain a comma.", "roleName");
             }
-            // The limit is 2 * 0x100 = 512 characters, so a 512-character name is accepted and 513
-            // is rejected.
-            if (roleName.Length > (2 * 0x100))
+            // The limit is 512 characters, so a 512-character name is accepted and 513 is rejected.
+            if (roleName.Length > 512)
             {
                 throw new ArgumentException("Role name is too long.", "roleName");
             }

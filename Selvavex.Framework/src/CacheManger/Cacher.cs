@@ -150,9 +150,7 @@ namespace Selvavex.Framework.CacheManger
 
 		public override IList<Blogger> GetBloggers()
 		{
-			IList<Blogger> rList = dbprovider.GetBloggers();
-
-			return rList;
+			return dbprovider.GetBloggers();
 		}
 
 		public override bool UpdateBlogger(Blogger blogger)

@@ -27,8 +27,7 @@ namespace Selvavex.Framework.CodeSnipper
                     {
                         using (StreamReader reader = new StreamReader(path))
                         {
-                            Type t = typeof(CodeSnipperSettings);
-                            XmlSerializer xs = new XmlSerializer(t);
+                            XmlSerializer xs = new XmlSerializer(typeof(CodeSnipperSettings));
                             _snipper = xs.Deserialize(reader.BaseStream) as CodeSnipperSettings;
                         }
                     }

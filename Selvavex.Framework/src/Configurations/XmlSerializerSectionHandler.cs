@@ -18,15 +18,13 @@ namespace Selvavex.Framework.Configurations
             string typeName;
             XPathNavigator nav;
             XmlSerializer xs;
-			object o;
 			Type t;
 
 			nav = section.CreateNavigator();
 			typeName = (string)nav.Evaluate("string(@type)");
 			t = Type.GetType(typeName); 
             xs = new XmlSerializer(t);
-			o = xs.Deserialize(new XmlNodeReader(section));
-		    return o;
+		    return xs.Deserialize(new XmlNodeReader(section));
         }
     }
 }

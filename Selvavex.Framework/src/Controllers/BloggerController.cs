@@ -202,8 +202,7 @@ namespace Selvavex.Framework.Controllers
         public ActionResult ArchiveMonth(string Subfolder, int year, int month)
         {
             Blogger blogger = HostInfo.Current.GetBloggerBySubFolder(Subfolder);
-            int page = CurrentPage;
-            IPageableList<Post> posts = blogger.GetPostsByMonth(year, month,page);
+            IPageableList<Post> posts = blogger.GetPostsByMonth(year, month, CurrentPage);
             if (posts == null)
                 return RedirectToAction("PageNotFound", "Errors");
             ViewData["Posts"] = posts;
@@ -248,8 +247,7 @@ namespace Selvavex.Framework.Controllers
         public ActionResult ArchiveDay(string Subfolder, int year, int month, int day)
         {
             Blogger blogger = HostInfo.Current.GetBloggerBySubFolder(Subfolder);
-            int page = CurrentPage;
-            IPageableList<Post> posts = blogger.GetPostsByDay(year, month, day, page);
+            IPageableList<Post> posts = blogger.GetPostsByDay(year, month, day, CurrentPage);
             if (posts == null)
                 return RedirectToAction("PageNotFound", "Errors");
             ViewData["Posts"] = posts;
@@ -265,9 +263,8 @@ namespace Selvavex.Framework.Controllers
             Tag CurrentTag = blogger.Tags.SingleOrDefault(tag => tag.Id.Equals(TagId));
             if (CurrentTag == null)
                 return RedirectToAction("PageNotFound", "Errors");
-            string TagTitle=CurrentTag.Title;
             ViewData["Posts"] = posts;
-            ViewData["Title"] = string.Format("标签:{0}-{1}",TagTitle, blogger.Title);
+            ViewData["Title"] = string.Format("标签:{0}-{1}", CurrentTag.Title, blogger.Title);
             ViewData["Selvavex.MVC.Css"] = GetCss(blogger);
             return View(blogger);
         }

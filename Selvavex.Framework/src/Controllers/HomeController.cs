@@ -21,10 +21,8 @@ namespace Selvavex.Framework.Controllers
         public AggBugActionResult AggBug()
         {
             AggBugActionResult v = new AggBugActionResult();
-            string blogId = Request.QueryString["BlogId"]; ;
-            string postId = Request.QueryString["PostId"];
-            v.BlogId = blogId;
-            v.PostId = postId;
+            v.BlogId = Request.QueryString["BlogId"];
+            v.PostId = Request.QueryString["PostId"];
             return v;
         }
 

@@ -126,8 +126,7 @@ namespace Selvavex.Framework.Controllers
             }
             if (ViewData.ModelState.IsValid)
             {
-                var bvalidate = Provider.ValidateUser(username, password);
-                if (bvalidate)
+                if (Provider.ValidateUser(username, password))
                 {
                     // Subscribers are told before the auth cookie is set.
                     HostInfo.OnSessionStatusChanged(Session.SessionID, LoginStatus.Login);

@@ -100,13 +100,12 @@ namespace Selvavex.Framework.Extensions
         /// <param name="ChildTemplate">{0} : Css class name;{1}: tag relative path {2}: tag title;</param>
         public static string RenderTags(this HtmlHelper htmlHelper, IList<Tag> tags, string RootTemplate, string ChildTemplate, string[] classes)
         {
-            string html = "";
             StringBuilder sb = new StringBuilder();
             double maxCount = tags.Count == 0 ? 0 : tags.Max(tag => tag.Count);
             foreach (Tag t in tags)
             {
                 string css = "smallest";
-                double perCent = ((double)t.Count) / maxCount * 100;
+                double perCent = t.Count / maxCount * 100;
                 if (perCent >= 80) css = "biggest";
                 else if (perCent >= 60) css = "big";
                 else if (perCent >= 40) css = "medium";
@@ -114,8 +113,7 @@ namespace Selvavex.Framework.Extensions
                 else if (perCent >= 3) css = "smallest";
                 sb.Append(string.Format(CultureInfo.InvariantCulture ,ChildTemplate, css, t.RelativeLink, t.Title));
             }
-            html = string.Format(CultureInfo.InvariantCulture, RootTemplate, sb.ToString());
-            return html;
+            return string.Format(CultureInfo.InvariantCulture, RootTemplate, sb.ToString());
         }
     }
 

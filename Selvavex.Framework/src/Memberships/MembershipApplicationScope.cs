@@ -34,9 +34,8 @@ namespace Selvavex.Framework.Memberships
             MembershipApplicationScope scope = new MembershipApplicationScope();
             scope.currentApplicationName = Membership.ApplicationName;
 
-            string name = applicationName;
-            Roles.ApplicationName = name;
-            Membership.ApplicationName = name;
+            Roles.ApplicationName = applicationName;
+            Membership.ApplicationName = applicationName;
 
             return scope;
         }
@@ -47,9 +46,8 @@ namespace Selvavex.Framework.Memberships
         /// </summary>
         public void Dispose()
         {
-            string name = currentApplicationName;
-            Roles.ApplicationName = name;
-            Membership.ApplicationName = name;
+            Roles.ApplicationName = currentApplicationName;
+            Membership.ApplicationName = currentApplicationName;
             System.Threading.Monitor.Exit(sync);
         }
 

@@ -360,8 +360,7 @@ namespace Selvavex.Framework.Models
         {
             // The parameter Id, which is the post's, hides the property, so this.Id is needed to
             // pass the blog's own Id first.
-            var result = Cacher.Current.GetPost(this.Id, Id, ActiveOnly);
-            return result;
+            return Cacher.Current.GetPost(this.Id, Id, ActiveOnly);
         }
         public string InsertMetaTagApisImage(string filename, Byte[] bytes)
         {
@@ -434,8 +433,7 @@ namespace Selvavex.Framework.Models
             {
                 var tags = Cacher.Current.GetTagsByBlogger(Id);
                 // Ids are strings, so the order is by string comparison: "10" sorts before "9".
-                var orderedTags = tags.OrderBy(t => t.Id);
-                return orderedTags.ToList();
+                return tags.OrderBy(t => t.Id).ToList();
             }
         }
 
@@ -463,8 +461,7 @@ namespace Selvavex.Framework.Models
         {
             get
             {
-                var links = GetLinks();
-                return links;
+                return GetLinks();
             }
         }
 
@@ -696,7 +693,7 @@ namespace Selvavex.Framework.Models
             {
                 // Clearing masks out only the bits of ep, so clearing CommentsEnabled from
                 // IsActive|CommentsEnabled leaves IsActive.
-                Flag = (BlogConfigFlags)((int)Flag & ~(int)ep);
+                Flag = Flag & ~ep;
             }
         }
 

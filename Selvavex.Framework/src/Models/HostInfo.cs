@@ -340,27 +340,21 @@ namespace Selvavex.Framework.Models
         }
         public IPageableList<Post> GetHomePosts(int pageIndex)
         {
-            IPageableList<Post> posts = Cacher.Current.GetHostRecentPosts(pageIndex, PageSize, true);
-            return posts;
+            return Cacher.Current.GetHostRecentPosts(pageIndex, PageSize, true);
         }
 
         public String CreateBlogger(String subFolder, String user)
         {
-            var entry = CacheManger.Cacher.Current.CreateBlogger(this, subFolder, user);
-
-            return entry;
+            return CacheManger.Cacher.Current.CreateBlogger(this, subFolder, user);
         }
         public Boolean UpdateBlogger(Blogger blogger)
         {
-            var entry = CacheManger.Cacher.Current.UpdateBlogger(blogger);
-            return entry;
+            return CacheManger.Cacher.Current.UpdateBlogger(blogger);
         }
 
         public String DeleteBlogger(Blogger blogger)
         {
-            var entry = CacheManger.Cacher.Current.DeleteBlogger(blogger);
-
-            return entry;
+            return CacheManger.Cacher.Current.DeleteBlogger(blogger);
         }
         #endregion
 
@@ -371,10 +365,9 @@ namespace Selvavex.Framework.Models
         public IList<Blogger> GetBloggerList()
         {
             // Newest first by DateModified.
-            var bloggers = Bloggers.FindAll(b => b.IsActive
+            return Bloggers.FindAll(b => b.IsActive
                 && b.PostCount > 0
                 && b.DateModified > DateTime.Now.AddYears(-1)).OrderByDescending(t => t.DateModified).ToList();
-            return bloggers;
         }
 
         public Blogger GetBloggerById(String Id)

@@ -86,8 +86,7 @@ namespace Selvavex.Framework.Models
         /// </summary>
         public IList<Comment> GetComments(int pageIndex,bool activeOnly) 
         {
-            IList<Comment> comments = Cacher.Current.GetComments(this, pageIndex, 10, activeOnly);
-            return comments;
+            return Cacher.Current.GetComments(this, pageIndex, 10, activeOnly);
         }
 
         /// <summary>
@@ -251,7 +250,7 @@ namespace Selvavex.Framework.Models
             }
             else 
             {
-                Flag = (PostConfigFlags)((int)Flag & ~(int)ep);
+                Flag = Flag & ~ep;
             }
         } 
         #endregion

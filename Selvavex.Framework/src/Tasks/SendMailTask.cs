@@ -60,11 +60,8 @@ namespace Selvavex.Framework.Tasks
                 {
 
                     #region 发送给注册博主
-                    var admins = blogger.GetAdministrators();
-                    var list = admins.ToList();
                     IList<string> adminMails = new List<string>();
-                    var author = post.Author;
-                    foreach (var item in list)
+                    foreach (var item in blogger.GetAdministrators())
                     {
 
                         var user = Membership.GetUser(item);

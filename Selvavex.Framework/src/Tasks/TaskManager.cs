@@ -49,11 +49,9 @@ namespace Selvavex.Framework.Tasks
             SelvavexConfigurationSection section = (SelvavexConfigurationSection)System.Configuration.ConfigurationManager.GetSection("Selvavex.MVC");
             if (section != null && section.Tasks != null && section.Tasks.Enabled) 
             {
-                IBaseTask objTask;
                 foreach (TaskConfigurationElement element in section.Tasks)
                 {
-                    objTask = (IBaseTask)Activator.CreateInstance(Type.GetType(element.Type),new object[]{element});
-                    tasks.Add(objTask);
+                    tasks.Add((IBaseTask)Activator.CreateInstance(Type.GetType(element.Type),new object[]{element}));
                 }
             }
             return tasks;

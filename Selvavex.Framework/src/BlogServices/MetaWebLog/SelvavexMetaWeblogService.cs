@@ -329,13 +329,11 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
             if (b != null)
             {
                 IList<string> l = new List<string>();
-                var s1 = b.GetAuthors();
-                foreach (var item in s1)
+                foreach (var item in b.GetAuthors())
                 {
                     l.Add(item);
                 }
-                var s2 = b.GetAdministrators();
-                foreach (var item in s2)
+                foreach (var item in b.GetAdministrators())
                 {
                     if (!l.Contains(item))
                         l.Add(item);
@@ -348,7 +346,7 @@ namespace Selvavex.Framework.BlogServices.MetaWebLog
                              user_email = mu.Email,
                              user_id = mu.ProviderUserKey.ToString(),
                              user_login = user
-                         }; ;
+                         };
                 return rv.ToArray<AuthorInfo>();
             }
             return new AuthorInfo[0];
