@@ -444,7 +444,7 @@ namespace Selvavex.Framework.SqlServer
         /// <returns></returns>
         public override string InsertViewCounts(Tasks.Helper.ViewCounts view)
         {
-           // The stored flag is true only for the Writing view type. Every other PageViewType is
+           // The stored flag is true only for the WebView view type. Every other PageViewType is
            // recorded as false.
            return SelvavexSqlHelper.InsertViewCount(view.BlogId,view.PostId,view.ViewType==Tasks.Helper.PageViewType.WebView).ToString();
         }

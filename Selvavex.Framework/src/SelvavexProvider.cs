@@ -23,7 +23,7 @@ namespace Selvavex.Framework
         public abstract void Install();
 
         /// <summary>
-        /// Upgrade the block provider.
+        /// Upgrade the blog provider.
         /// </summary>
 
         public abstract void Upgrade();
@@ -99,7 +99,7 @@ namespace Selvavex.Framework
         /// Gets the feeds.
         /// </summary>
         /// <param name="blogId">The blogger id.</param>
-        /// <param name="TotalCount">The total iCount.</param>
+        /// <param name="TotalCount">The total count.</param>
         /// <returns></returns>
 
         public abstract IList<Post> GetFeeds(string blogId, int TotalCount);
@@ -130,7 +130,7 @@ namespace Selvavex.Framework
         /// Gets the post.
         /// </summary>
         /// <param name="blogId">The blogger id.</param>
-        /// <param name="Id">The sued post id.</param>
+        /// <param name="Id">The post id.</param>
         /// <param name="ActiveOnly">if set to <c> true </c> [active only].</param>
         /// <returns>A Post object.</returns>
         public abstract Post GetPost(string blogId, string Id, bool activeOnly);

@@ -24,7 +24,7 @@ namespace Selvavex.Framework.Memberships
         private MembershipApplicationScope() { }
 
         /// <summary>
-        /// Set the application name to use for membership opearations
+        /// Set the application name to use for membership operations
         /// </summary>
         /// <param name="applicationName"></param>
         /// <returns></returns>

@@ -153,7 +153,7 @@ namespace Selvavex.Framework.Models
             return comment.Id;
         }
 
-        #region Premary Next / Previous Posts
+        #region Next / Previous Posts
         /// <summary>
         /// 获取上一篇和下一篇
         /// </summary>
